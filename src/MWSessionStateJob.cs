@@ -1,0 +1,84 @@
+using System;
+using System.Threading;
+using Siemens.SAF.Libraries.Infrastructure.BTrace;
+using Siemens.VirtualCommisioning.Utilities;
+using Siemens.VirtualPlatform.Middleware.Interfaces;
+
+namespace Siemens.VirtualPlatform.Middleware
+{
+    public class MWSessionStateJob : IDisposable
+    {
+        #region properties
+
+        public VMxStateOperationEnum Type { get; private set; }
+
+        public object Parameter { get; private set; }
+
+        public IVCResult<IVMxErrorInfoV1> Result { get; set; }
+
+        private readonly SemaphoreSlim _waitObject;
+
+        #endregion properties
+
+        #region constructor
+
+        public MWSessionStateJob(VMxStateOperationEnum type, object param)
+        {
+            Type = type;
+            Parameter = param;
+
+            // Starts with no permit and allows at most one, so Wait blocks until SignalFinished
+            // runs; a second Release before a Wait throws SemaphoreFullException.
+            _waitObject = new SemaphoreSlim(0, 1);
+
+            // Starts as "no error", so a job whose worker never sets Result reports success.
+            Result = new VCResult<IVMxErrorInfoV1>(new VCErrorInfo(VMxErrorCodes.None), false);
+        }
+
+        #endregion constructor
+
+        #region methods
+
+        public bool Wait()
+        {
+            if (_waitObject == null)
+            {
+                VMxBTracer.Trace(SLBTraceLevelProvider.Err("M:\\02_VMx-MiddlewareComponent_Build_20191213_112355439\\840evovc\\middleware\\components\\VMxMiddleware\\StateMachine\\MWSessionStateJob.cs", 46), "no waitObject!", Array.Empty<int>());
+                return false;
+            }
+
+            // A timeout of -1 waits indefinitely, so this returns only after SignalFinished.
+            return _waitObject.Wait(-1);
+        }
+
+        public void SignalFinished()
+        {
+            if (_waitObject == null)
+            {
+                VMxBTracer.Trace(SLBTraceLevelProvider.Err("M:\\02_VMx-MiddlewareComponent_Build_20191213_112355439\\840evovc\\middleware\\components\\VMxMiddleware\\StateMachine\\MWSessionStateJob.cs", 56), "no waitObject!", Array.Empty<int>());
+                return;
+            }
+
+            // Set Result before this call so the released waiter reads the final value.
+            _waitObject.Release();
+        }
+
+        #endregion methods
+
+        #region IDisposable
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+
+        protected virtual void Dispose(bool disposing)
+        {
+            if (disposing && _waitObject != null)
+            {
+                _waitObject.Dispose();
+            }
+        }
+        #endregion
+    }
+}
