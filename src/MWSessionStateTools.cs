@@ -1,3 +1,4 @@
+using Siemens.VirtualCommisioning.Utilities;
 using Siemens.SAF.Libraries.Infrastructure.BTrace;
 using Siemens.VirtualPlatform.Middleware.Interfaces;
 using Siemens.VirtualPlatform.Middleware.Interfaces.Internal;

@@ -22,5 +22,18 @@ namespace Siemens.VirtualPlatform.Middleware
         {
             SLBTraceTool.Text(lvl, fmt, args);
         }
+
+        /// <summary>
+        /// Callers that name no level report failures, so these trace at error level.
+        /// </summary>
+        public static void Trace(string fmt, params int[] args)
+        {
+            Trace(SLBTraceLevelProvider.Err(), fmt, args);
+        }
+
+        public static void Text(string fmt, params object[] args)
+        {
+            Text(SLBTraceLevelProvider.Err(), fmt, args);
+        }
     }
 }

@@ -5,7 +5,6 @@ namespace Siemens.VirtualPlatform.Middleware
     using System.Collections.Generic;
     using System.Diagnostics.CodeAnalysis;
     using System.Linq;
-    using Internal;
     using Interfaces.Internal;
     using Interfaces;
     using SAF.Libraries.Infrastructure.BTrace;

@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using Siemens.SAF.Libraries.Infrastructure;
+using BTrace = Siemens.SAF.Libraries.Infrastructure.BTrace;
 using Siemens.SAF.Utilities;
 
 namespace Siemens.VirtualPlatform.Middleware

@@ -5,6 +5,7 @@ using Siemens.VirtualCommisioning.SVCCOACommLibManaged;
 using Siemens.VirtualPlatform.Middleware.Interfaces;
 using Siemens.VirtualPlatform.Middleware.Interfaces.Internal;
 using Siemens.SAF.Utilities;
+using Siemens.VirtualCommisioning.Utilities;
 
 namespace Siemens.VirtualPlatform.Middleware
 {

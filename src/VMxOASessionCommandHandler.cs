@@ -6,7 +6,6 @@ using Siemens.VirtualPlatform.Middleware.Interfaces.Internal;
 using System;
 using System.Collections.Generic;
 using Siemens.SAF.Libraries.Infrastructure.BTrace;
-using Siemens.VirtualPlatform.Middleware.Utilities;
 
 namespace Siemens.VirtualPlatform.Middleware
 {

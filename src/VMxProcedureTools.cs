@@ -1,7 +1,6 @@
 using System.Runtime.CompilerServices;
 using Siemens.SAF.Libraries.Infrastructure.BTrace;
 using Siemens.VirtualCommisioning.Utilities;
-using Siemens.VirtualCommisioning.VMxCommunicationInterface;
 using Siemens.VirtualPlatform.Middleware.Interfaces;
 using Siemens.VirtualPlatform.Middleware.Interfaces.Internal;
 

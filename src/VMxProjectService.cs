@@ -1,7 +1,6 @@
 using Siemens.SAF.Libraries.Infrastructure.BTrace;
 using Siemens.SAF.Utilities;
 using Siemens.SAF.Utilities.Interfaces;
-using Siemens.VirtualCommisioning.OA.Interface;
 using Siemens.VirtualCommisioning.Utilities;
 using Siemens.VirtualPlatform.Middleware.Domain;
 using Siemens.VirtualPlatform.Middleware.Interfaces;
@@ -55,14 +54,14 @@ namespace Siemens.VirtualPlatform.Middleware
         public VMxProjectService(IMWServiceProvider serviceProvider)
         {
 
-            IVCFileSystem vcFileSystem = new SUDirectory();
+            ISUDirectory vcFileSystem = new SUDirectory();
             if (null == vcFileSystem)
             {
                 VMxBTracer.Trace(SLBTraceLevelProvider.Err(), "Can't access vc directory!");
                 return;
             }
 
-            IVCPath path = new SUPath();
+            ISUPath path = new SUPath();
             if (null == path)
             {
                 VMxBTracer.Trace(SLBTraceLevelProvider.Err(), "Can't access path!");

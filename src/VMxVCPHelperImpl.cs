@@ -4,7 +4,7 @@ using Siemens.VirtualCommisioning.Utilities.Interfaces;
 using Siemens.VirtualPlatform.Middleware.Interfaces.Internal;
 using Siemens.VirtualPlatform.Middleware.Interfaces;
 using Siemens.VirtualCommisioning.Utilities;
-using Siemens.SAF.Libraries.Infrastructure;
+using BTrace = Siemens.SAF.Libraries.Infrastructure.BTrace;
 
 namespace Siemens.VirtualPlatform.Middleware
 {
