@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.ServiceModel;
+using System.ServiceModel.Description;
 using Siemens.VirtualPlatform.Middleware.Interfaces;
 
 namespace Siemens.VirtualPlatform.Middleware
@@ -44,7 +46,16 @@ namespace Siemens.VirtualPlatform.Middleware
             address.Port += _hosts.Count;
             ServiceHost host = new ServiceHost(service, address.Uri);
             host.Description.Behaviors.Find<ServiceBehaviorAttribute>().InstanceContextMode = InstanceContextMode.Single;
-            host.AddServiceEndpoint(contract, CreateBinding(), string.Empty);
+            // Mono's host takes no service behaviour from attributes but ServiceBehavior, so the
+            // others (the error behaviour) are added here.
+            foreach (IServiceBehavior behavior in service.GetType().GetCustomAttributes(true).OfType<IServiceBehavior>())
+            {
+                if (!host.Description.Behaviors.Contains(behavior.GetType()))
+                {
+                    host.Description.Behaviors.Add(behavior);
+                }
+            }
+            MWKnownTypesBehavior.Apply(host.AddServiceEndpoint(contract, CreateBinding(), string.Empty));
             host.Open();
             _hosts.Add(host);
         }

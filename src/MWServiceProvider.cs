@@ -86,6 +86,19 @@ namespace Siemens.VirtualPlatform.Middleware
 
             _applicationSettingsService = new VMxApplicationSettingsService();
             _hmiSettingService = new Domain.MWHMISettingService(this);
+
+            // The services that listen for events are registered here, so StartServices runs after
+            // all events are registered. The OA communication service comes first because it
+            // builds the OA station that the application load of the state controller writes to.
+            _eventService.RegisterForEvents(_oaCommService.OnVCEvent);
+            _eventService.RegisterForEvents(_stateOperationManager.StateController.OnVCEvent);
+            _eventService.RegisterForEvents(_projectService.OnVCEvent);
+            _eventService.RegisterForEvents(_backendServiceProvider.OnVCEvent);
+            _eventService.RegisterForEvents(_errorService.OnVCEvent);
+            _eventService.RegisterForEvents(_licenseService.OnVCEvent);
+            _eventService.RegisterForEvents(_ncuPerformanceService.OnVCEvent);
+            _eventService.RegisterForEvents(_componentProcessService.OnVCEvent);
+            _eventService.RegisterForEvents(_realtimeEventService.OnVCEvent);
         }
 
         /// <summary>

@@ -3,7 +3,7 @@ namespace Siemens.VirtualPlatform.Middleware.Interfaces.Internal
     /// <summary>
     /// State machine of the project session and the simulation.
     /// </summary>
-    public interface IMWSessionStateController
+    public interface IMWSessionStateController : IVMxEventListener
     {
         /// <summary>
         /// Current state of the machine.
