@@ -99,6 +99,7 @@ namespace Siemens.VirtualPlatform.Middleware
             _eventService.RegisterForEvents(_ncuPerformanceService.OnVCEvent);
             _eventService.RegisterForEvents(_componentProcessService.OnVCEvent);
             _eventService.RegisterForEvents(_realtimeEventService.OnVCEvent);
+            _eventService.RegisterForEvents(_procedureService.OnVCEvent);
         }
 
         /// <summary>

@@ -721,7 +721,8 @@ namespace Siemens.VirtualPlatform.Middleware
             }
             else
             {
-                if (!SendStateChangeEvent(VMxStateChangeEnum.E_SESSION_SAVE_FAILED))
+                // A good save returns to the opened state and says so.
+                if (!SendStateChangeEvent(VMxStateChangeEnum.E_SESSION_OPENED))
                 {
                     VMxBTracer.Trace(SLBTraceLevelProvider.Err(), "State Change failed!");
                     return new VCResult<IVMxErrorInfoV1>(
@@ -827,7 +828,8 @@ namespace Siemens.VirtualPlatform.Middleware
                     false);
             }
 
-            if (!_serviceProvider.ComponentService.StopComponents())
+            // With no backend joined there are no components to stop.
+            if (_serviceProvider.BackendService.HasJoinedBackend() && !_serviceProvider.ComponentService.StopComponents())
             {
                 VMxBTracer.Trace(SLBTraceLevelProvider.Err(), "StopComponents failed!");
                 return new VCResult<IVMxErrorInfoV1>(
@@ -843,6 +845,7 @@ namespace Siemens.VirtualPlatform.Middleware
             if (!_serviceProvider.BackendService.HasJoinedBackend())
             {
                 VMxBTracer.Trace(SLBTraceLevelProvider.Inf(), "No backend joined, dont need to disown!");
+                SendStateChangeEvent(VMxStateChangeEnum.E_CLOSED_SESSION);
                 return new VCResult<IVMxErrorInfoV1>(
                     new VCErrorInfo(
                         VMxErrorCodes.E_OK), true);

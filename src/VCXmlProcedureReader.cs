@@ -134,6 +134,7 @@ namespace Siemens.VirtualPlatform.Middleware
                 xmlPerformCommand.ParameterCount = VCTypeStringConverter.ToInt32(item.GetAttribute("parameterCount", string.Empty));
                 xmlPerformCommand.Parameter1 = item.GetAttribute("parameter1", string.Empty);
                 xmlPerformCommand.Parameter2 = item.GetAttribute("parameter2", string.Empty);
+                xmlPerformCommand.Parameter3 = item.GetAttribute("parameter3", string.Empty);
                 xmlPerformCommandBuilder.AddPerformCommand(xmlPerformCommand);
                 return true;
             });

@@ -58,9 +58,9 @@ namespace Siemens.VirtualPlatform.Middleware
             
             try
             {
-                // Only subkeys with this prefix are treated as backends. Other subkeys under the
-                // same root are ignored and traced at info level, not as errors.
-                if (!backendSubKeyName.StartsWith("SINUMERIK_CNC-SW"))
+                // Only subkeys with this prefix, in any case, are treated as backends. Other
+                // subkeys under the same root are ignored and traced at info level, not as errors.
+                if (!backendSubKeyName.StartsWith("SINUMERIK_CNC-SW", StringComparison.OrdinalIgnoreCase))
                 {
                     VMxBTracer.Text(SLBTraceLevelProvider.Inf(), "Backend has to start with \"{0}\", \"{1}\" is no backend", "SINUMERIK_CNC-SW", backendSubKeyName);
                     return vmxBackendInfo;

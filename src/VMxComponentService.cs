@@ -316,14 +316,13 @@ namespace Siemens.VirtualPlatform.Middleware
 
     public IMWComponent GetComponentByName(string componentName)
     {
-      // These two methods do not null-check Components, so calling them before a successful Load
-      // throws.
+      // This does not null-check Components, so calling it before a successful Load throws.
       return Components.GetComponentByName(componentName);
     }
 
     public bool IsKnownComponent(string componentName)
     {
-      return Components.IsKnownComponent(componentName);
+      return Components != null && Components.IsKnownComponent(componentName);
     }
 
     public IVCResult<IList<IVMxSampleDataEntryV1>> GetChangedSampleItems()

@@ -23,8 +23,7 @@ namespace Siemens.VirtualPlatform.Middleware
         }
 
         /// <summary>
-        /// Returns false on every failure. A response is sent only when the simulation is not
-        /// running or a request parameter is invalid; the other failures are only traced.
+        /// Returns false on every failure, after a failure response when one can be sent.
         /// </summary>
         public bool HandleCommand(command receivedCommand)
         {
@@ -74,6 +73,7 @@ namespace Siemens.VirtualPlatform.Middleware
             {
                 // use trace to not introduce OA-dependency
                 VMxBTracer.Trace(SLBTraceLevelProvider.Err(), "Can't read component name!");
+                _sendResponse.SendResponse(receivedCommand, "VC_CMD_RETDETAILS_PARAMETER_INVALID", false);
                 return false;
             }
 
@@ -82,6 +82,8 @@ namespace Siemens.VirtualPlatform.Middleware
             if (!commandTool.SendPerformCommand("ReadNumericData", componentNameResult.Value, commandTool.EntryName, commandTool.DataType))
             {
                 VMxBTracer.Trace(SLBTraceLevelProvider.Err(), "Can't send read numeric data request!");
+                // The component refused: unknown entry, type or a value that does not fit it.
+                _sendResponse.SendResponse(receivedCommand, "VC_CMD_RETDETAILS_PARAMETER_INVALID", false);
                 return false;
             }
 
@@ -92,6 +94,7 @@ namespace Siemens.VirtualPlatform.Middleware
             {
                 // use trace to not introduce OA-dependency
                 VMxBTracer.Trace(SLBTraceLevelProvider.Err(), "Can't read numeric data request from dictionary!");
+                _sendResponse.SendResponse(receivedCommand, "VC_CMD_RETDETAILS_INTERNAL_ERROR", false);
                 return false;
             }
 

@@ -161,10 +161,8 @@ namespace Siemens.VirtualPlatform.Middleware
                 // Convert.ToInt32 allows leading and trailing spaces, so "1 . 2" parses as 1.2.
                 versionTuple = new Tuple<int, int>(Convert.ToInt32(parts[0]), Convert.ToInt32(parts[1]));
             }
-            catch (FormatException)
+            catch (Exception ex) when (ex is FormatException || ex is OverflowException)
             {
-                // Only FormatException is caught; a part outside the int range raises
-                // OverflowException, which leaves the constructor.
                 return null;
             }
 

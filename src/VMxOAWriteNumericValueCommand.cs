@@ -50,11 +50,11 @@ namespace Siemens.VirtualPlatform.Middleware
                 _sendResponse.SendResponse(receivedCommand, commandTool.Result.Value, false);
                 return false;
             }
-            // Failures from this point on return false without sending a response to the caller.
             var componentResult = commandTool.GetComponentNameForCatalogName(commandTool.CatalogName);
             if (componentResult.Succeeded == false)
             {
                 VMxBTracer.Trace(SLBTraceLevelProvider.Err(), "Can't read component name!");
+                _sendResponse.SendResponse(receivedCommand, "VC_CMD_RETDETAILS_PARAMETER_INVALID", false);
                 return false;
             }
             // The value string is converted to an unsigned 64-bit number before it is written, and
@@ -62,6 +62,7 @@ namespace Siemens.VirtualPlatform.Middleware
             if (WriteNumericDataResult(commandTool.CatalogName, VCTypeStringConverter.ToUInt64(commandTool.Value)) == false)
             {
                 VMxBTracer.Trace(SLBTraceLevelProvider.Err(), "Can't write numeric data!");
+                _sendResponse.SendResponse(receivedCommand, "VC_CMD_RETDETAILS_INTERNAL_ERROR", false);
                 return false;
             }
             if (commandTool.SendPerformCommand("WriteNumericData", // ReSharper disable once PossibleInvalidOperationException
@@ -70,6 +71,8 @@ namespace Siemens.VirtualPlatform.Middleware
                     commandTool.DataType) == false)
             {
                 VMxBTracer.Trace(SLBTraceLevelProvider.Err(), "Can't send write numeric data request!");
+                // The component refused: unknown or read-only entry, unknown type, value not fitting.
+                _sendResponse.SendResponse(receivedCommand, "VC_CMD_RETDETAILS_PARAMETER_INVALID", false);
                 return false;
             }
             return _sendResponse.SendResponse(receivedCommand, true);

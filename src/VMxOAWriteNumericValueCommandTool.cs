@@ -13,15 +13,15 @@ namespace Siemens.VirtualPlatform.Middleware
         public string Value { get; private set; }
 
         /// <summary>
-        /// Reads the value parameter only after the base constructor has run, and replaces the base
-        /// result only when that read succeeds.
+        /// Reads the value parameter only after the base constructor has run; its result replaces
+        /// the base result only when the base result is a success.
         /// </summary>
         public VMxOAWriteNumericValueCommandTool(IMWServiceProvider serviceProvider, command receivedCommand) : base(serviceProvider, receivedCommand)
         {
             var readParameterResult = ReadParameter(receivedCommand);
-            // A failed read leaves the base result unchanged, so a missing value is only reported
-            // here when the base result already shows a failure.
-            if(readParameterResult.Succeeded)
+            // The value's result counts only when the earlier parameters were valid, so a failure
+            // of either is kept.
+            if(Result.Succeeded)
             { Result = readParameterResult; }
         }
         private IVCResult<string> ReadParameter(command receivedCommand)

@@ -54,8 +54,6 @@ namespace Siemens.VirtualPlatform.Middleware
 
         public VMxVersionElement()
         {
-            // Components has only a getter, so this collection is the only storage it ever
-            // exposes.
             _components = new Collection<IVMxVersionComponentV1>();
         }
 
@@ -80,6 +78,10 @@ namespace Siemens.VirtualPlatform.Middleware
             {
                 return _components;
             }
+            private set
+            {
+                _components = new Collection<IVMxVersionComponentV1>(new List<IVMxVersionComponentV1>(value));
+            }
         }
 
         #endregion Properties
@@ -88,8 +90,8 @@ namespace Siemens.VirtualPlatform.Middleware
 
         public bool AddComponent(IVMxVersionComponentV1 component)
         {
-            // The field is only set here, so this guard matters only if a deserializer builds the
-            // object without running the constructor.
+            // The deserializer builds the object without the constructor and sets the field
+            // through the private setter of Components.
             if (_components == null)
             {
                 VMxBTracer.Text(BTrace.SLBTraceLevelProvider.Err, "Can't access components!");
@@ -106,7 +108,7 @@ namespace Siemens.VirtualPlatform.Middleware
 
         #region private members
         
-        private readonly Collection<IVMxVersionComponentV1> _components;
+        private Collection<IVMxVersionComponentV1> _components;
         #endregion private members
     }
 }

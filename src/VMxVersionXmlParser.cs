@@ -37,10 +37,12 @@ namespace Siemens.VirtualPlatform.Middleware
             {
                 using (var xmlReader = XmlReader.Create(xmlFilePath))
                 {
-                    // ReadStartElement throws XmlException unless the first content element is
-                    // Info. A file with another root therefore fails as a whole, not just one
-                    // field.
-                    xmlReader.ReadStartElement("Info");
+                    // A file whose first content element is not Info fails as a whole, not just
+                    // one field. The reader stays on Info, so the loop reads its first child too.
+                    if (!xmlReader.IsStartElement("Info"))
+                    {
+                        throw new XmlException("The root element is not Info.");
+                    }
 
                     // Name, Version and InternalVersion are matched at any depth under Info. If a
                     // tag appears again, the last value read wins.
