@@ -66,9 +66,6 @@ namespace Siemens.VirtualPlatform.Middleware.Tests
         public void Dispose()
         {
             _pipe.Dispose();
-            // The pipe stand-in closes its listening socket until it has noticed that this client
-            // left; a client connecting in that moment is reset. Give it that moment.
-            System.Threading.Thread.Sleep(100);
         }
     }
 }

@@ -167,32 +167,30 @@ namespace Siemens.VirtualCommisioning.SVCCOACommLibManaged
 
         private void ReaderLoop()
         {
+            NamedPipeServerStream pipe = null;
             while (IsCurrentReader())
             {
-                NamedPipeServerStream pipe;
-                try
+                if (pipe == null)
                 {
-                    pipe = new NamedPipeServerStream(_pipeName, PipeDirection.InOut, 1, PipeTransmissionMode.Byte,
-                        PipeOptions.Asynchronous, _inBufferSize, _outBufferSize);
-                }
-                catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException || ex is NotSupportedException || ex is ArgumentException)
-                {
-                    SLBTraceTool.Text(SLBTraceLevelProvider.Err(), "Can't open pipe {0}: {1}", _pipeName, ex.Message);
-                    // A server that is just closing may still hold the name; try again a little later.
-                    Thread.Sleep(500);
-                    continue;
+                    pipe = CreatePipe();
+                    if (pipe == null)
+                    {
+                        // A server that is just closing may still hold the name; try again a little later.
+                        Thread.Sleep(500);
+                        continue;
+                    }
                 }
 
                 lock (_stateLock)
                 {
                     if (_readerThread != Thread.CurrentThread)
                     {
-                        pipe.Dispose();
-                        return;
+                        break;
                     }
                     _pipe = pipe;
                 }
 
+                NamedPipeServerStream next = null;
                 try
                 {
                     pipe.WaitForConnection();
@@ -226,8 +224,28 @@ namespace Siemens.VirtualCommisioning.SVCCOACommLibManaged
                             _connected = false;
                         }
                     }
+                    // The next server is opened before this one closes, so the name stays served
+                    // and a client that reconnects at once is not refused.
+                    next = IsCurrentReader() ? CreatePipe() : null;
                     DisposePipe(pipe);
                 }
+                pipe = next;
+            }
+            DisposePipe(pipe);
+        }
+
+        /// <summary>A new server instance of the pipe, or null if it cannot be opened now.</summary>
+        private NamedPipeServerStream CreatePipe()
+        {
+            try
+            {
+                return new NamedPipeServerStream(_pipeName, PipeDirection.InOut, 2, PipeTransmissionMode.Byte,
+                    PipeOptions.Asynchronous, _inBufferSize, _outBufferSize);
+            }
+            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException || ex is NotSupportedException || ex is ArgumentException)
+            {
+                SLBTraceTool.Text(SLBTraceLevelProvider.Err(), "Can't open pipe {0}: {1}", _pipeName, ex.Message);
+                return null;
             }
         }
 

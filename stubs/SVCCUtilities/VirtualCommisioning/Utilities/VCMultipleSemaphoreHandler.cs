@@ -33,7 +33,8 @@ namespace Siemens.VirtualCommisioning.Utilities
         }
 
         /// <summary>
-        /// Blocks until one of the handles is signalled and takes it.
+        /// Blocks until one of the handles is signalled and takes it; a count released meanwhile on
+        /// a VCSemaphore among the handles is left to this wait (see VCSemaphore).
         /// </summary>
         /// <returns>The index of the signalled handle; a failure when there is nothing to wait
         /// for or a handle was closed.</returns>
@@ -45,6 +46,7 @@ namespace Siemens.VirtualCommisioning.Utilities
                 return new VCResult<int>();
             }
 
+            VCSemaphore.CountWaiter(_handles, 1);
             try
             {
                 int index = WaitHandle.WaitAny(_handles);
@@ -54,6 +56,10 @@ namespace Siemens.VirtualCommisioning.Utilities
             {
                 SLBTracer.Text(BTraceLevel.Err, "Waiting for handles failed: {0}", e.Message);
                 return new VCResult<int>();
+            }
+            finally
+            {
+                VCSemaphore.CountWaiter(_handles, -1);
             }
         }
     }

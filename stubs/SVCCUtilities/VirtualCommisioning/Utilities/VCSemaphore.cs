@@ -15,6 +15,9 @@ namespace Siemens.VirtualCommisioning.Utilities
     /// one, and succeeds as well when none is free) and <see cref="Release"/> makes sure it is
     /// signalled (at the maximum count it stays signalled and succeeds). Both fail only when the
     /// semaphore was not created or is disposed. Waiting is done on <see cref="GetWaitHandle"/>.
+    /// A count released while a thread waits in <see cref="VCMultipleSemaphoreHandler.WaitAny"/>
+    /// belongs to that thread, as a Windows semaphore hands it over at once: TryLock leaves it
+    /// (Mono would let the releasing thread take it back first).
     /// </summary>
     public class VCSemaphore : IDisposable
     {
@@ -28,6 +31,9 @@ namespace Siemens.VirtualCommisioning.Utilities
         }
 
         private static readonly Dictionary<string, SharedSemaphore> SharedSemaphores = new Dictionary<string, SharedSemaphore>();
+
+        /// <summary>Threads waiting in VCMultipleSemaphoreHandler.WaitAny, per handle.</summary>
+        private static readonly Dictionary<WaitHandle, int> Waiters = new Dictionary<WaitHandle, int>();
 
         private readonly string _name;
         private readonly object _lock = new object();
@@ -130,7 +136,13 @@ namespace Siemens.VirtualCommisioning.Utilities
 
             try
             {
-                semaphore.WaitOne(0);
+                lock (Waiters)
+                {
+                    if (!Waiters.ContainsKey(semaphore))
+                    {
+                        semaphore.WaitOne(0);
+                    }
+                }
                 return true;
             }
             catch (ObjectDisposedException)
@@ -203,6 +215,30 @@ namespace Siemens.VirtualCommisioning.Utilities
                     }
                 }
                 _shared = null;
+            }
+        }
+
+        /// <summary>
+        /// Counts threads in (delta 1) or out of (delta -1) a wait for the handles.
+        /// </summary>
+        internal static void CountWaiter(WaitHandle[] handles, int delta)
+        {
+            lock (Waiters)
+            {
+                foreach (WaitHandle handle in handles)
+                {
+                    int count;
+                    Waiters.TryGetValue(handle, out count);
+                    count += delta;
+                    if (count > 0)
+                    {
+                        Waiters[handle] = count;
+                    }
+                    else
+                    {
+                        Waiters.Remove(handle);
+                    }
+                }
             }
         }
 
