@@ -182,34 +182,6 @@ namespace Siemens.VirtualPlatform.Middleware
       }
     }
 
-    /// <summary>
-    /// Takes the calling WCF client's callback channel; the client then gets every event that the
-    /// listener hands to WCF clients.
-    /// </summary>
-    public void Subscribe()
-    {
-      if (OperationContext.Current == null)
-      {
-        VMxBTracer.Trace(SLBTraceLevelProvider.Err(), "Cannot access OperationContext.");
-        return;
-      }
-      _wcfClient = OperationContext.Current.GetCallbackChannel<IVMxEventServiceCallbackV1>();
-      WCFClientUnregisterForEvents(OnWCFClientEvent);
-      WCFClientRegisterForEvents(OnWCFClientEvent);
-    }
-
-    public void Unsubscribe()
-    {
-      WCFClientUnregisterForEvents(OnWCFClientEvent);
-      _wcfClient = null;
-    }
-
-    private void OnWCFClientEvent(object sender, IVMxEventArgsV1 args)
-    {
-      IVMxEventV1 vcEvent = args.Event;
-      _wcfClient?.OnVCEvent(new VMxEvent(vcEvent.ControllerId, vcEvent.EventType, vcEvent.LParam, vcEvent.WParam, vcEvent.IsSilent));
-    }
-
     public void Dispose()
     {
       Dispose(true);
@@ -265,11 +237,6 @@ namespace Siemens.VirtualPlatform.Middleware
         case VMxEventTypeEnum.IsdpSettings:
         case VMxEventTypeEnum.OEMPropertyChanged:
         case VMxEventTypeEnum.OMSStateChanged:
-        // The scheduler's cycle events are handled on its own thread, in step with the cycle:
-        // listeners read CurrentScheduledComponent, pace real time and stall the cycle for clients.
-        case VMxEventTypeEnum.SchedulerCycleStart:
-        case VMxEventTypeEnum.SchedulingComponentCycleDone:
-        case VMxEventTypeEnum.SchedulerCycleFinished:
           flag = true;
           break;
       }

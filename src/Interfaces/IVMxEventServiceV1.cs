@@ -7,7 +7,7 @@ namespace Siemens.VirtualPlatform.Middleware.Interfaces
     /// carry distinct operation names, as WCF needs. Events reach in-process listeners through
     /// IMWEventService.RegisterForEvents; the service takes no callback channel.
     /// </summary>
-    [ServiceContract(CallbackContract = typeof(IVMxEventServiceCallbackV1))]
+    [ServiceContract]
     public interface IVMxEventServiceV1
     {
         /// <summary>
@@ -72,17 +72,5 @@ namespace Siemens.VirtualPlatform.Middleware.Interfaces
         /// </summary>
         [OperationContract]
         bool SendEventSilentAndWaitForProcessing(VMxEventTypeEnum eventType, uint lParam, uint wParam, bool silent);
-
-        /// <summary>
-        /// Subscribes the calling client to the events through its callback.
-        /// </summary>
-        [OperationContract]
-        void Subscribe();
-
-        /// <summary>
-        /// Ends the subscription of the client.
-        /// </summary>
-        [OperationContract]
-        void Unsubscribe();
     }
 }
