@@ -126,7 +126,12 @@ namespace Siemens.VirtualPlatform.Middleware
                 return false;
             }
 
-            List<IVCActiveProcess> activeProcessList = _persistentDataService.ActiveProcessList;
+            // A copy: the event thread removes processes (UnregisterProcess) while this one cleans.
+            List<IVCActiveProcess> activeProcessList;
+            lock (_persistentDataService.ActiveProcessList)
+            {
+                activeProcessList = new List<IVCActiveProcess>(_persistentDataService.ActiveProcessList);
+            }
             if (0 == activeProcessList.Count)
             {
                 VMxBTracer.Trace(SLBTraceLevelProvider.Inf(), "No active marked processes found, nothing to clean.");

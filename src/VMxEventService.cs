@@ -237,6 +237,11 @@ namespace Siemens.VirtualPlatform.Middleware
         case VMxEventTypeEnum.IsdpSettings:
         case VMxEventTypeEnum.OEMPropertyChanged:
         case VMxEventTypeEnum.OMSStateChanged:
+        // The scheduler's cycle events are handled on its own thread, in step with the cycle:
+        // listeners read CurrentScheduledComponent, pace real time and stall the cycle for clients.
+        case VMxEventTypeEnum.SchedulerCycleStart:
+        case VMxEventTypeEnum.SchedulingComponentCycleDone:
+        case VMxEventTypeEnum.SchedulerCycleFinished:
           flag = true;
           break;
       }

@@ -199,8 +199,12 @@ namespace Siemens.VirtualPlatform.Middleware
                 return false;
             }
 
-            ActiveProcessList.Add(activeProcess);
-            Commit();
+            // The event thread changes the list while a shutdown's Clean reads it.
+            lock (ActiveProcessList)
+            {
+                ActiveProcessList.Add(activeProcess);
+                Commit();
+            }
             return true;
         }
 
@@ -214,8 +218,11 @@ namespace Siemens.VirtualPlatform.Middleware
 
             // Removes every entry with that Pid, including duplicates. A Pid not in the list is no
             // error.
-            ActiveProcessList.RemoveAll((item) => item.Pid == activeProcess.Pid);
-            Commit();
+            lock (ActiveProcessList)
+            {
+                ActiveProcessList.RemoveAll((item) => item.Pid == activeProcess.Pid);
+                Commit();
+            }
             return true;
         }
 
@@ -227,8 +234,11 @@ namespace Siemens.VirtualPlatform.Middleware
                 return false;
             }
 
-            ActiveProcessList.Clear();
-            Commit();
+            lock (ActiveProcessList)
+            {
+                ActiveProcessList.Clear();
+                Commit();
+            }
             return true;
         }
 

@@ -198,6 +198,8 @@ namespace Siemens.VirtualPlatform.Middleware.Tests
             File.Delete(_path);
         }
 
+        // Callbacks run on WCF's threads: the test's own context is busy waiting for the call.
+        [System.ServiceModel.CallbackBehavior(UseSynchronizationContext = false)]
         private sealed class Callback : IVMxProjectServiceCallbackV1, IVMxStateOperationManagerCallbackV1
         {
             public void UpdateCanExecuteEventHandler()
