@@ -182,6 +182,34 @@ namespace Siemens.VirtualPlatform.Middleware
       }
     }
 
+    /// <summary>
+    /// Takes the calling WCF client's callback channel; the client then gets every event that the
+    /// listener hands to WCF clients.
+    /// </summary>
+    public void Subscribe()
+    {
+      if (OperationContext.Current == null)
+      {
+        VMxBTracer.Trace(SLBTraceLevelProvider.Err(), "Cannot access OperationContext.");
+        return;
+      }
+      _wcfClient = OperationContext.Current.GetCallbackChannel<IVMxEventServiceCallbackV1>();
+      WCFClientUnregisterForEvents(OnWCFClientEvent);
+      WCFClientRegisterForEvents(OnWCFClientEvent);
+    }
+
+    public void Unsubscribe()
+    {
+      WCFClientUnregisterForEvents(OnWCFClientEvent);
+      _wcfClient = null;
+    }
+
+    private void OnWCFClientEvent(object sender, IVMxEventArgsV1 args)
+    {
+      IVMxEventV1 vcEvent = args.Event;
+      _wcfClient?.OnVCEvent(new VMxEvent(vcEvent.ControllerId, vcEvent.EventType, vcEvent.LParam, vcEvent.WParam, vcEvent.IsSilent));
+    }
+
     public void Dispose()
     {
       Dispose(true);

@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.ServiceModel;
 using System.Xml.Linq;
 using Siemens.VirtualPlatform.Middleware.Interfaces;
 using Xunit;
@@ -69,23 +70,37 @@ namespace Siemens.VirtualPlatform.Middleware.Tests
         }
 
         [Fact]
-        public void J14_ClientEventIsDeliveredBeforeTheWaitReturns()
+        public void J14_SubscribedClientGetsTheEventsThatAreNotInternal()
         {
-            VMxEventService service = (VMxEventService)_mw.Provider.EventService;
-            var seen = new System.Collections.Concurrent.ConcurrentQueue<IVMxEventV1>();
-            EventHandler<IVMxEventArgsV1> client = (sender, args) => seen.Enqueue(args.Event);
-            service.WCFClientRegisterForEvents(client);
+            EventCallback client = new EventCallback();
+            ChannelFactory<IVMxEventServiceV1> factory = MiddlewareFixture.Factory<IVMxEventServiceV1>(client);
             try
             {
+                IVMxEventServiceV1 subscription = factory.CreateChannel();
+                subscription.Subscribe();
                 IVMxEventServiceV1 events = _mw.Open<IVMxEventServiceV1>();
-                Assert.True(events.SendEventAndWaitForProcessing(VMxEventTypeEnum.VCGuiCommand, 7, 8));
                 Assert.True(events.SendEventAndWaitForProcessing(VMxEventTypeEnum.Alarm_Start));
-                Assert.Contains(seen, e => e.EventType == VMxEventTypeEnum.VCGuiCommand && e.LParam == 7 && e.WParam == 8);
-                Assert.DoesNotContain(seen, e => e.EventType == VMxEventTypeEnum.Alarm_Start);
+                Assert.True(events.SendEventAndWaitForProcessing(VMxEventTypeEnum.VCGuiCommand, 7, 8));
+                Assert.True(client.Events.TryTake(out IVMxEventV1 received, 5000));
+                Assert.Equal(VMxEventTypeEnum.VCGuiCommand, received.EventType);
+                Assert.Equal(7u, received.LParam);
+                Assert.Equal(8u, received.WParam);
+                subscription.Unsubscribe();
             }
             finally
             {
-                service.WCFClientUnregisterForEvents(client);
+                factory.Abort();
+            }
+        }
+
+        [CallbackBehavior(UseSynchronizationContext = false)]
+        private sealed class EventCallback : IVMxEventServiceCallbackV1
+        {
+            public readonly System.Collections.Concurrent.BlockingCollection<IVMxEventV1> Events = new System.Collections.Concurrent.BlockingCollection<IVMxEventV1>();
+
+            public void OnVCEvent(VMxEvent vcEvent)
+            {
+                Events.Add(vcEvent);
             }
         }
 

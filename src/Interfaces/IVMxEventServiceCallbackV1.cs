@@ -1,11 +1,14 @@
+using System.ServiceModel;
+
 namespace Siemens.VirtualPlatform.Middleware.Interfaces
 {
     /// <summary>
-    /// Client side of the event service. VMxEventService holds a field of this type but never
-    /// takes a callback channel and calls nothing on it, so the interface has no members and
-    /// IVMxEventServiceV1 names no callback contract.
+    /// Client side of the event service: a subscribed client gets every event that is not internal
+    /// to the middleware, as the concrete data contract (Mono's callback channel takes no known types).
     /// </summary>
     public interface IVMxEventServiceCallbackV1
     {
+        [OperationContract(IsOneWay = true)]
+        void OnVCEvent(VMxEvent vcEvent);
     }
 }

@@ -5,9 +5,9 @@ namespace Siemens.VirtualPlatform.Middleware.Interfaces
     /// <summary>
     /// WCF contract of the event service (VMxEventService): sends middleware events. Overloads
     /// carry distinct operation names, as WCF needs. Events reach in-process listeners through
-    /// IMWEventService.RegisterForEvents; the service takes no callback channel.
+    /// IMWEventService.RegisterForEvents, subscribed WCF clients through their callback.
     /// </summary>
-    [ServiceContract]
+    [ServiceContract(CallbackContract = typeof(IVMxEventServiceCallbackV1))]
     public interface IVMxEventServiceV1
     {
         /// <summary>
@@ -72,5 +72,17 @@ namespace Siemens.VirtualPlatform.Middleware.Interfaces
         /// </summary>
         [OperationContract]
         bool SendEventSilentAndWaitForProcessing(VMxEventTypeEnum eventType, uint lParam, uint wParam, bool silent);
+
+        /// <summary>
+        /// Subscribes the calling client to the events through its callback.
+        /// </summary>
+        [OperationContract]
+        void Subscribe();
+
+        /// <summary>
+        /// Ends the subscription of the client.
+        /// </summary>
+        [OperationContract]
+        void Unsubscribe();
     }
 }
