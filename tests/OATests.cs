@@ -77,7 +77,7 @@ namespace Siemens.VirtualPlatform.Middleware.Tests
         {
             OpenProject();
             // Named semaphores are process-local under Mono, so only a client in this process can
-            // take part in the handshake. The PLC stand-in is native and owns no catalog here, so
+            // take part in the handshake. The PLC stand-in raises no events (its Events stay 0), so
             // only NCK events (IPO = 1, every cycle) occur.
             using (VCSemaphore waitForEvents = new VCSemaphore("VC_OA_WAIT_FOR_EVENTS"))
             using (VCSemaphore continueSimulation = new VCSemaphore("VC_OA_CONTINUE_SIMULATION"))

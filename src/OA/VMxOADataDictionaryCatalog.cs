@@ -101,7 +101,7 @@ namespace Siemens.VirtualPlatform.Middleware.OA
             MemoryMappedFile map = null;
             try
             {
-                map = MemoryMappedFile.OpenExisting(catalogName);
+                map = OpenMap(catalogName);
                 MemoryMappedViewAccessor view = map.CreateViewAccessor();
                 if (view.Capacity < HeaderSize || view.ReadUInt32(0) != Magic || view.ReadUInt32(4) != LayoutVersion ||
                     HeaderSize + (long)view.ReadUInt32(8) * RecordSize > view.Capacity)
@@ -119,6 +119,22 @@ namespace Siemens.VirtualPlatform.Middleware.OA
                 VMxBTracer.Text(SLBTraceLevelProvider.Err(), "Can't open catalog {0}: {1}", catalogName, e.Message);
                 map?.Dispose();
                 return new VCResult<VMxOADataDictionaryCatalog>();
+            }
+        }
+
+        /// <summary>
+        /// The named map; under Mono, whose named maps stay inside the process, a native component's
+        /// catalog is the shared-memory file of that name.
+        /// </summary>
+        private static MemoryMappedFile OpenMap(string catalogName)
+        {
+            try
+            {
+                return MemoryMappedFile.OpenExisting(catalogName);
+            }
+            catch (FileNotFoundException) when (File.Exists(Path.Combine("/dev/shm", catalogName)))
+            {
+                return MemoryMappedFile.CreateFromFile(Path.Combine("/dev/shm", catalogName), FileMode.Open);
             }
         }
 

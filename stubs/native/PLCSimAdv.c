@@ -13,7 +13,12 @@
  * - performCommand answers the commands of MWXmlPerformCommandBuilder's XML that the middleware
  *   sends to every component (SetTimeout, RegisterForeignProcessID, VCEvent, RegisterJobList,
  *   UnregisterJobList, RegisterForToolDataChange, UnregisterFromToolDataChange, UploadToolData);
- *   it owns no data-dictionary catalog and no tool data, so any other command fails;
+ *   it owns no tool data, so any other command fails;
+ * - setup writes its data-dictionary catalog PLCSimAdv_CATALOG (layout of
+ *   src/OA/VMxOADataDictionaryAccessService.cs) with the one entry the middleware reads from it,
+ *   Events (no PLC events occur here, so it stays 0); Mono keeps named memory maps inside its
+ *   process, so the catalog is the shared-memory file /dev/shm/PLCSimAdv_CATALOG, which the
+ *   middleware opens instead; teardown removes it;
  * - load and save: the PLC keeps no project data. Native code here has no OLE structured
  *   storage to write into the .vcp, so both only check that the given file is a compound file
  *   and write nothing.
@@ -604,7 +609,7 @@ static int run_command(const struct command *command)
         trace("INF", "UploadToolData to \"%s\": the PLC holds no tool data, nothing to upload", command->parameter[0]);
         return 0;
     }
-    trace("ERR", "unknown command \"%s\" (PLCSimAdv owns no data-dictionary catalog)", name);
+    trace("ERR", "unknown command \"%s\" (PLCSimAdv has no entries to add)", name);
     return -1;
 }
 
@@ -649,6 +654,57 @@ static int32_t check_project_file(const uint16_t *compoundFilePath, const char *
 
 /* ---- exports ------------------------------------------------------------------------------ */
 
+#define CATALOG_FILE "/dev/shm/PLCSimAdv_CATALOG"
+
+static void put_u32(uint8_t *at, uint32_t value)
+{
+    at[0] = (uint8_t)value;
+    at[1] = (uint8_t)(value >> 8);
+    at[2] = (uint8_t)(value >> 16);
+    at[3] = (uint8_t)(value >> 24);
+}
+
+static void put_utf16(uint8_t *at, const char *text)
+{
+    for (; *text != '\0'; text++, at += 2)
+    {
+        at[0] = (uint8_t)*text;
+    }
+}
+
+/* Writes the catalog: header, one record (Events, UnsignedInt64, Read, public), its 8-byte value. */
+static int write_catalog(void)
+{
+    enum { header = 32, record = 352, values = header + record, size = values + 8 };
+    uint8_t map[size];
+    memset(map, 0, sizeof map);
+    put_u32(map, 0x44444D56);
+    put_u32(map + 4, 1);
+    put_u32(map + 8, 1);
+    put_u32(map + 12, 1);
+    put_u32(map + 16, values);
+    put_u32(map + 20, 8);
+    put_u32(map + 24, 8);
+    put_utf16(map + header, "Events");
+    put_u32(map + header + 256, 0x200000);
+    put_u32(map + header + 260, 9);
+    put_u32(map + header + 272, 1);
+    put_u32(map + header + 276, values);
+    put_utf16(map + header + 284, "PLCSimAdv");
+
+    int fd = open(CATALOG_FILE, O_RDWR | O_CREAT | O_TRUNC, 0600);
+    int written = fd >= 0 && write(fd, map, sizeof map) == (ssize_t)sizeof map;
+    if (fd >= 0)
+    {
+        close(fd);
+    }
+    if (!written)
+    {
+        trace("ERR", "can't write catalog %s: %s", CATALOG_FILE, strerror(errno));
+    }
+    return written ? 0 : -1;
+}
+
 EXPORT int32_t registerCallback(send_event_fn callback)
 {
     pthread_mutex_lock(&g_lock);
@@ -665,6 +721,11 @@ EXPORT int32_t setup(uint32_t controllerId)
     {
         pthread_mutex_unlock(&g_lock);
         trace("ERR", "setup while started");
+        return -1;
+    }
+    if (write_catalog() != 0)
+    {
+        pthread_mutex_unlock(&g_lock);
         return -1;
     }
     g_controller_id = controllerId;
@@ -793,6 +854,7 @@ EXPORT int32_t teardown(void)
     send_event_fn send_event = g_send_event;
     uint32_t controller_id = g_controller_id;
     g_state = PLC_LOADED;
+    unlink(CATALOG_FILE);
     g_controller_id = 0;
     g_foreign_pid = 0;
     g_job_lists = 0;
