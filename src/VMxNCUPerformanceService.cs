@@ -375,7 +375,7 @@ namespace Siemens.VirtualPlatform.Middleware
             }
 
             //One millisecond is equal to ten thousand ticks
-            return Math.Round(Convert.ToDouble(ticks) / Convert.ToDouble(TimeSpan.TicksPerMillisecond));
+            return Math.Ceiling(Convert.ToDouble(ticks) / Convert.ToDouble(TimeSpan.TicksPerMillisecond));
         }
 
         /// <summary>

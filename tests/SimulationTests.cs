@@ -113,6 +113,7 @@ namespace Siemens.VirtualPlatform.Middleware.Tests
             Assert.InRange(uint.Parse(OAClient.Value(MiddlewareFixture.Oa(_oa, "VC_OA_GETSIMULATIONSPEED"), "VC_OA_GETSIMULATIONSPEED")), 80u, 100u);
             Assert.Equal(Success, Oa("VC_OA_SET_SIM_SPEED", Speed("4294967295")));
             Assert.True(CyclesPerSecond() > 2 * realTime);
+            Assert.True(uint.Parse(OAClient.Value(MiddlewareFixture.Oa(_oa, "VC_OA_GETSIMULATIONSPEED"), "VC_OA_GETSIMULATIONSPEED")) > 100);
         }
 
         [Fact]
