@@ -723,11 +723,8 @@ EXPORT int32_t setup(uint32_t controllerId)
         trace("ERR", "setup while started");
         return -1;
     }
-    if (write_catalog() != 0)
-    {
-        pthread_mutex_unlock(&g_lock);
-        return -1;
-    }
+    /* Without the catalog only the OA events of the PLC are missing, so setup goes on. */
+    write_catalog();
     g_controller_id = controllerId;
     g_state = PLC_SET_UP;
     pthread_mutex_unlock(&g_lock);
