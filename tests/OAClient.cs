@@ -48,6 +48,14 @@ namespace Siemens.VirtualPlatform.Middleware.Tests
             return reply.Elements("parameter").FirstOrDefault(p => (string)p.Attribute("name") == parameterName)?.Value;
         }
 
+        /// <summary>
+        /// The reply's detail code, else its result.
+        /// </summary>
+        public static string Outcome(XElement reply)
+        {
+            return Value(reply, "VC_CMD_PARAM_RETURN_DETAILS") ?? Value(reply, "VC_CMD_PARAM_RETURN_RESULT");
+        }
+
         private byte[] Read(int count)
         {
             byte[] buffer = new byte[count];

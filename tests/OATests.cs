@@ -59,7 +59,7 @@ namespace Siemens.VirtualPlatform.Middleware.Tests
         private string Oa(string command, params string[][] parameters)
         {
             XElement reply = Reply(command, parameters);
-            return OAClient.Value(reply, "VC_CMD_PARAM_RETURN_DETAILS") ?? OAClient.Value(reply, "VC_CMD_PARAM_RETURN_RESULT");
+            return OAClient.Outcome(reply);
         }
 
         private string Id(string entry)

@@ -40,7 +40,7 @@ namespace Siemens.VirtualPlatform.Middleware.Tests
                 path == null ? null : new[] { "VC_OA_CMD_PARAM_VCP_PATH", "string", path },
                 version == null ? null : new[] { "VC_OA_CMD_PARAM_CNCSW_VERSION", "string", version },
             }.Where(p => p != null).ToArray());
-            return OAClient.Value(reply, "VC_CMD_PARAM_RETURN_DETAILS") ?? OAClient.Value(reply, "VC_CMD_PARAM_RETURN_RESULT");
+            return OAClient.Outcome(reply);
         }
 
         private string CopyOfTemplate()

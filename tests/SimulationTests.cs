@@ -35,7 +35,7 @@ namespace Siemens.VirtualPlatform.Middleware.Tests
         private string Oa(string command, params string[][] parameters)
         {
             var reply = MiddlewareFixture.Oa(_oa, command, parameters);
-            return OAClient.Value(reply, "VC_CMD_PARAM_RETURN_DETAILS") ?? OAClient.Value(reply, "VC_CMD_PARAM_RETURN_RESULT");
+            return OAClient.Outcome(reply);
         }
 
         private static string[] Speed(string value)

@@ -673,7 +673,7 @@ static void put_utf16(uint8_t *at, const char *text)
 }
 
 /* Writes the catalog: header, one record (Events, UnsignedInt64, Read, public), its 8-byte value. */
-static int write_catalog(void)
+static void write_catalog(void)
 {
     enum { header = 32, record = 352, values = header + record, size = values + 8 };
     uint8_t map[size];
@@ -702,7 +702,6 @@ static int write_catalog(void)
     {
         trace("ERR", "can't write catalog %s: %s", CATALOG_FILE, strerror(errno));
     }
-    return written ? 0 : -1;
 }
 
 EXPORT int32_t registerCallback(send_event_fn callback)
