@@ -225,8 +225,8 @@ namespace Siemens.VirtualPlatform.Middleware
 		}
 
 		/// <summary>
-		/// Connection, shutdown and alarm events are kept inside the middleware and never reach WCF
-		/// clients.
+		/// Connection, shutdown and alarm events and the scheduler's cycle events are kept inside the
+		/// middleware and never reach WCF clients.
 		/// </summary>
 		private bool IsMWInternalEvent(VMxEventTypeEnum eventType)
 		{
@@ -239,6 +239,9 @@ namespace Siemens.VirtualPlatform.Middleware
 				case VMxEventTypeEnum.Alarm_Start:
 				case VMxEventTypeEnum.Alarm_Stop:
 				case VMxEventTypeEnum.Alarm_Update:
+				case VMxEventTypeEnum.SchedulerCycleStart:
+				case VMxEventTypeEnum.SchedulingComponentCycleDone:
+				case VMxEventTypeEnum.SchedulerCycleFinished:
 				{
 					return true;
 				}

@@ -207,7 +207,16 @@ namespace Siemens.VirtualPlatform.Middleware
     private void OnWCFClientEvent(object sender, IVMxEventArgsV1 args)
     {
       IVMxEventV1 vcEvent = args.Event;
-      _wcfClient?.OnVCEvent(new VMxEvent(vcEvent.ControllerId, vcEvent.EventType, vcEvent.LParam, vcEvent.WParam, vcEvent.IsSilent));
+      try
+      {
+        _wcfClient?.OnVCEvent(new VMxEvent(vcEvent.ControllerId, vcEvent.EventType, vcEvent.LParam, vcEvent.WParam, vcEvent.IsSilent));
+      }
+      catch (Exception ex)
+      {
+        // A client gone without Unsubscribe (Mono's channel throws IOException): drop its subscription.
+        VMxBTracer.Text(SLBTraceLevelProvider.Err(), "Could not send event to WCF client, subscription dropped: {0}", ex.Message);
+        Unsubscribe();
+      }
     }
 
     public void Dispose()

@@ -4,6 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.ServiceModel;
+using System.Threading.Tasks;
 using System.Xml.Linq;
 using Siemens.VirtualPlatform.Middleware.Interfaces;
 using Xunit;
@@ -70,26 +71,42 @@ namespace Siemens.VirtualPlatform.Middleware.Tests
         }
 
         [Fact]
-        public void J14_SubscribedClientGetsTheEventsThatAreNotInternal()
+        public void J14_SubscribedClientGetsTheEventsThatAreNotInternalWhileTheSimulationRuns()
         {
             EventCallback client = new EventCallback();
             ChannelFactory<IVMxEventServiceV1> factory = MiddlewareFixture.Factory<IVMxEventServiceV1>(client);
-            try
+            using (OAClient oa = new OAClient())
             {
-                IVMxEventServiceV1 subscription = factory.CreateChannel();
-                subscription.Subscribe();
-                IVMxEventServiceV1 events = _mw.Open<IVMxEventServiceV1>();
-                Assert.True(events.SendEventAndWaitForProcessing(VMxEventTypeEnum.Alarm_Start));
-                Assert.True(events.SendEventAndWaitForProcessing(VMxEventTypeEnum.VCGuiCommand, 7, 8));
-                Assert.True(client.Events.TryTake(out IVMxEventV1 received, 5000));
-                Assert.Equal(VMxEventTypeEnum.VCGuiCommand, received.EventType);
-                Assert.Equal(7u, received.LParam);
-                Assert.Equal(8u, received.WParam);
-                subscription.Unsubscribe();
-            }
-            finally
-            {
-                factory.Abort();
+                factory.CreateChannel().Subscribe();
+                string path = MiddlewareFixture.OpenProject(oa);
+                try
+                {
+                    IVMxEventServiceV1 events = _mw.Open<IVMxEventServiceV1>();
+                    Assert.True(events.SendEventAndWaitForProcessing(VMxEventTypeEnum.Alarm_Start));
+                    Assert.True(events.SendEventAndWaitForProcessing(VMxEventTypeEnum.VCGuiCommand, 7, 8));
+                    IVMxEventV1 received;
+                    do
+                    {
+                        Assert.True(client.Events.TryTake(out received, 5000));
+                        // Internal: alarms and the running scheduler's cycle events.
+                        Assert.DoesNotContain(received.EventType, new[] { VMxEventTypeEnum.Alarm_Start, VMxEventTypeEnum.SchedulerCycleStart,
+                            VMxEventTypeEnum.SchedulingComponentCycleDone, VMxEventTypeEnum.SchedulerCycleFinished });
+                    }
+                    while (received.EventType != VMxEventTypeEnum.VCGuiCommand);
+                    Assert.Equal(7u, received.LParam);
+                    Assert.Equal(8u, received.WParam);
+
+                    // A client gone without Unsubscribe: its subscription is dropped, the middleware goes on.
+                    factory.Abort();
+                    Task<bool> sent = Task.Run(() => events.SendEventAndWaitForProcessing(VMxEventTypeEnum.VCGuiCommand)
+                        && events.SendEventAndWaitForProcessing(VMxEventTypeEnum.VCGuiCommand));
+                    Assert.True(sent.Wait(10000) && sent.Result, "the middleware stopped answering");
+                }
+                finally
+                {
+                    factory.Abort();
+                    _mw.CloseProject(oa, path);
+                }
             }
         }
 
