@@ -3,6 +3,7 @@ using Siemens.VirtualCommisioning.Utilities;
 using Siemens.VirtualPlatform.Middleware.Interfaces;
 using Siemens.VirtualPlatform.Middleware.Interfaces.Internal;
 using System;
+using System.Linq;
 using System.ServiceModel;
 using System.ServiceModel.Description;
 using System.Threading;
@@ -63,25 +64,29 @@ namespace Siemens.VirtualPlatform.Middleware
                                 moduleName);
                 return new VCResult<IVMxRealtimeEventSyncronisationV1>();
             }
-            // Fails on a duplicate module/client pair, so one client name gets one synchronisation
-            // object per module.
-            if (!AddEntryToSyncDictionary(moduleName, uniqueClientName))
+            // Locked until the sync objects exist, as the scheduler's thread reads the dictionary.
+            lock (_eventSyncronisationDictionary)
             {
-                VMxBTracer.Text(SLBTraceLevelProvider.Err(), "error: register event! --> module: {0} client: {1}",
-                                moduleName, uniqueClientName);
-                return new VCResult<IVMxRealtimeEventSyncronisationV1>();
-            }
+                // Fails on a duplicate module/client pair, so one client name gets one synchronisation
+                // object per module.
+                if (!AddEntryToSyncDictionary(moduleName, uniqueClientName))
+                {
+                    VMxBTracer.Text(SLBTraceLevelProvider.Err(), "error: register event! --> module: {0} client: {1}",
+                                    moduleName, uniqueClientName);
+                    return new VCResult<IVMxRealtimeEventSyncronisationV1>();
+                }
 
-            // If creating the sync objects fails, the entry stays in the dictionary; a retry with
-            // the same names is then refused as a duplicate.
-            if (!_eventSyncronisationDictionary[moduleName][uniqueClientName].CreateSyncObjects())
-            {
-                VMxBTracer.Text(SLBTraceLevelProvider.Err(), "error: create sync objects! --> module: {0} client: {1}",
-                                moduleName, uniqueClientName);
-                return new VCResult<IVMxRealtimeEventSyncronisationV1>();
+                // If creating the sync objects fails, the entry stays in the dictionary; a retry with
+                // the same names is then refused as a duplicate.
+                if (!_eventSyncronisationDictionary[moduleName][uniqueClientName].CreateSyncObjects())
+                {
+                    VMxBTracer.Text(SLBTraceLevelProvider.Err(), "error: create sync objects! --> module: {0} client: {1}",
+                                    moduleName, uniqueClientName);
+                    return new VCResult<IVMxRealtimeEventSyncronisationV1>();
+                }
+                return new VCResult<IVMxRealtimeEventSyncronisationV1>
+                    (_eventSyncronisationDictionary[moduleName][uniqueClientName], true);
             }
-            return new VCResult<IVMxRealtimeEventSyncronisationV1>
-                (_eventSyncronisationDictionary[moduleName][uniqueClientName], true);
         }
 
         /// <summary>
@@ -105,8 +110,11 @@ namespace Siemens.VirtualPlatform.Middleware
             }
             // Dispose runs before Remove so the removed object releases its sync objects; the
             // empty module sub-dictionary is kept.
-            _eventSyncronisationDictionary[moduleName][uniqueClientName].Dispose();
-            return _eventSyncronisationDictionary[moduleName].Remove(uniqueClientName);
+            lock (_eventSyncronisationDictionary)
+            {
+                _eventSyncronisationDictionary[moduleName][uniqueClientName].Dispose();
+                return _eventSyncronisationDictionary[moduleName].Remove(uniqueClientName);
+            }
         }
 
         #region private functions
@@ -147,10 +155,12 @@ namespace Siemens.VirtualPlatform.Middleware
                 return false;
             }
 
+            VMxRealtimeEventSyncronisation[] clients;
             try
             {
                 // Components with no registered clients finish their cycle without waiting.
-                if (!_eventSyncronisationDictionary.ContainsKey(currentComponent))
+                clients = GetRegisteredClients(currentComponent);
+                if (clients == null)
                 {
                     //has no events registered on this component name
                     //nothing to do here
@@ -166,12 +176,12 @@ namespace Siemens.VirtualPlatform.Middleware
             // Clients are served one after another: for each, execute-done is signalled and this
             // thread blocks until that client sets transact-done. One unresponsive client stalls
             // the whole cycle.
-            foreach (var item in _eventSyncronisationDictionary[currentComponent])
+            foreach (var item in clients)
             {
                 try
                 {
                     //waithandle is in this form ok
-                    WaitHandle.SignalAndWait(item.Value.SyncElementExecuteDone.GetWaitHandle(), item.Value.SyncElementTransactDone.GetWaitHandle());
+                    WaitHandle.SignalAndWait(item.SyncElementExecuteDone.GetWaitHandle(), item.SyncElementTransactDone.GetWaitHandle());
                 }
                 catch (ArgumentNullException ex)
                 {
@@ -201,6 +211,19 @@ namespace Siemens.VirtualPlatform.Middleware
                 }
             }
             return true;
+        }
+
+        /// <summary>
+        /// A copy of the clients registered for the module, or null if it has no entry: the
+        /// scheduler's thread reads them while WCF threads register and unregister.
+        /// </summary>
+        private VMxRealtimeEventSyncronisation[] GetRegisteredClients(string moduleName)
+        {
+            lock (_eventSyncronisationDictionary)
+            {
+                VCDictionary<string, VMxRealtimeEventSyncronisation> clients;
+                return _eventSyncronisationDictionary.TryGetValue(moduleName, out clients) ? clients.Values.ToArray() : null;
+            }
         }
 
         /// <summary>

@@ -3,8 +3,6 @@ using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.ServiceModel;
-using System.Threading.Tasks;
 using System.Xml.Linq;
 using Siemens.VirtualPlatform.Middleware.Interfaces;
 using Xunit;
@@ -71,75 +69,6 @@ namespace Siemens.VirtualPlatform.Middleware.Tests
         }
 
         [Fact]
-        public void J14_SubscribedClientGetsTheEventsThatAreNotInternalWhileTheSimulationRuns()
-        {
-            EventCallback client = new EventCallback();
-            ChannelFactory<IVMxEventServiceV1> factory = MiddlewareFixture.Factory<IVMxEventServiceV1>(client);
-            using (OAClient oa = new OAClient())
-            {
-                factory.CreateChannel().Subscribe();
-                string path = MiddlewareFixture.OpenProject(oa);
-                try
-                {
-                    IVMxEventServiceV1 events = _mw.Open<IVMxEventServiceV1>();
-                    Assert.True(events.SendEventAndWaitForProcessing(VMxEventTypeEnum.Alarm_Start));
-                    Assert.True(events.SendEventAndWaitForProcessing(VMxEventTypeEnum.VCGuiCommand, 7, 8));
-                    IVMxEventV1 received;
-                    do
-                    {
-                        Assert.True(client.Events.TryTake(out received, 5000));
-                        // Internal: alarms and the running scheduler's cycle events.
-                        Assert.DoesNotContain(received.EventType, new[] { VMxEventTypeEnum.Alarm_Start, VMxEventTypeEnum.SchedulerCycleStart,
-                            VMxEventTypeEnum.SchedulingComponentCycleDone, VMxEventTypeEnum.SchedulerCycleFinished });
-                    }
-                    while (received.EventType != VMxEventTypeEnum.VCGuiCommand);
-                    Assert.Equal(7u, received.LParam);
-                    Assert.Equal(8u, received.WParam);
-
-                    // A client gone without Unsubscribe: its subscription is dropped, the middleware goes on.
-                    factory.Abort();
-                    Task<bool> sent = Task.Run(() => events.SendEventAndWaitForProcessing(VMxEventTypeEnum.VCGuiCommand)
-                        && events.SendEventAndWaitForProcessing(VMxEventTypeEnum.VCGuiCommand));
-                    Assert.True(sent.Wait(10000) && sent.Result, "the middleware stopped answering");
-                }
-                finally
-                {
-                    factory.Abort();
-                    _mw.CloseProject(oa, path);
-                }
-            }
-        }
-
-        [CallbackBehavior(UseSynchronizationContext = false)]
-        private sealed class EventCallback : IVMxEventServiceCallbackV1
-        {
-            public readonly System.Collections.Concurrent.BlockingCollection<IVMxEventV1> Events = new System.Collections.Concurrent.BlockingCollection<IVMxEventV1>();
-
-            public void OnVCEvent(VMxEvent vcEvent)
-            {
-                Events.Add(vcEvent);
-            }
-        }
-
-        [Fact]
-        public void J15_RealtimeSyncIsRefusedForAModuleNotLoaded()
-        {
-            IVMxRealtimeEventServiceV1 realtime = _mw.Open<IVMxRealtimeEventServiceV1>();
-            Assert.False(realtime.RegisterForRealtimeEvents("NoSuchModule", "T1").Succeeded);
-            Assert.False(realtime.UnregisterForRealtimeEvents("NoSuchModule", "T1"));
-        }
-
-        [Fact]
-        public void J16_ErrorDataIsHandedOutOncePerTicket()
-        {
-            uint ticket = _mw.Provider.ErrorService.ErrorDataCollection.InsertErrorData("V4.8 SP1").Value;
-            IVMxErrorServiceV1 errors = _mw.Open<IVMxErrorServiceV1>();
-            Assert.Equal("V4.8 SP1", errors.GetErrorData(ticket).Value);
-            Assert.False(errors.GetErrorData(ticket).Succeeded);
-            Assert.Equal(VMxResourceDictionary.UnknownProgramText, errors.GetBlockingProcesses());
-        }
-
-        [Fact]
         public void J17_VersionFileIsReadAndCompared()
         {
             string file = Path.GetTempFileName();
@@ -159,7 +88,8 @@ namespace Siemens.VirtualPlatform.Middleware.Tests
         public void J18_CultureIsSetOnlyIfInstalled()
         {
             IVMxApplicationSettingsServiceV1 settings = _mw.Open<IVMxApplicationSettingsServiceV1>();
-            Assert.True(settings.SetCultureInfo(new CultureInfo("de")));
+            // The program's folder holds no culture folders (the tests' folder does): only its default is installed.
+            Assert.True(settings.SetCultureInfo(new CultureInfo("en-US")));
             Assert.False(settings.SetCultureInfo(new CultureInfo("sv-SE")));
         }
 

@@ -135,6 +135,20 @@ namespace Siemens.VirtualPlatform.Middleware.Tests
         }
 
         [Fact]
+        public void J16_AMissingBackendIsReportedWithItsVersionOncePerTicket()
+        {
+            string path = CopyOfTemplate();
+            Assert.True(_projects.SetVcpVersion(path, new VMxBackendIdentity("840D sl", new VMxVersion { Major = 9, Minor = 9 })));
+            Assert.True(_projects.SetVcpDisplayVersion(path, "9.9"));
+            IVMxErrorInfoV1 error = _operations.RequestAndWaitForOperation(VMxStateOperationEnum.Open, path).Value;
+            Assert.Equal(VMxErrorCodes.E_MISSING_BACKEND, error.ErrorCode);
+            IVMxErrorServiceV1 errors = _mw.Open<IVMxErrorServiceV1>();
+            Assert.Equal("9.9", errors.GetErrorData(error.ErrorDataId).Value);
+            Assert.False(errors.GetErrorData(error.ErrorDataId).Succeeded);
+            Assert.Equal(VMxResourceDictionary.UnknownProgramText, errors.GetBlockingProcesses());
+        }
+
+        [Fact]
         public void J22_ProjectServiceListsTemplatesAndKeepsIOSimulationData()
         {
             IVMxVCPInfoV1 template = _projects.GetAllTemplatesOfBackend("6.20").Value.Single();

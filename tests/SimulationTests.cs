@@ -3,7 +3,10 @@ using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.ServiceModel;
 using System.Threading;
+using System.Threading.Tasks;
+using Siemens.VirtualCommisioning.Utilities;
 using Siemens.VirtualPlatform.Middleware.Interfaces;
 using Xunit;
 
@@ -11,7 +14,8 @@ namespace Siemens.VirtualPlatform.Middleware.Tests
 {
     /// <summary>
     /// The simulation of an open project: boot and shutdown, speed, reset and the reboot procedure,
-    /// tool data. Every test leaves no project open and no simulation running.
+    /// event service clients, realtime synchronisation, tool data. Every test leaves no project open
+    /// and no simulation running.
     /// </summary>
     [Collection("Middleware")]
     public sealed class SimulationTests : IDisposable
@@ -133,6 +137,100 @@ namespace Siemens.VirtualPlatform.Middleware.Tests
             }
             Assert.Equal(MWMachineStateEnum.Run, State);
             Assert.True(_mw.Provider.BackendServiceProvider.SchedulingService.IsRunning);
+        }
+
+        [Fact]
+        public void J14_SubscribedClientGetsTheEventsThatAreNotInternalWhileTheSimulationRuns()
+        {
+            EventCallback client = new EventCallback();
+            ChannelFactory<IVMxEventServiceV1> factory = MiddlewareFixture.Factory<IVMxEventServiceV1>(client);
+            try
+            {
+                factory.CreateChannel().Subscribe();
+                _path = MiddlewareFixture.OpenProject(_oa);
+                IVMxEventServiceV1 events = _mw.Open<IVMxEventServiceV1>();
+                Assert.True(events.SendEventAndWaitForProcessing(VMxEventTypeEnum.Alarm_Start));
+                Assert.True(events.SendEventAndWaitForProcessing(VMxEventTypeEnum.VCGuiCommand, 7, 8));
+                IVMxEventV1 received;
+                do
+                {
+                    Assert.True(client.Events.TryTake(out received, 5000));
+                    // Internal: alarms and the running scheduler's cycle events.
+                    Assert.DoesNotContain(received.EventType, new[] { VMxEventTypeEnum.Alarm_Start, VMxEventTypeEnum.SchedulerCycleStart,
+                        VMxEventTypeEnum.SchedulingComponentCycleDone, VMxEventTypeEnum.SchedulerCycleFinished });
+                }
+                while (received.EventType != VMxEventTypeEnum.VCGuiCommand);
+                Assert.Equal(7u, received.LParam);
+                Assert.Equal(8u, received.WParam);
+
+                // A client gone without Unsubscribe: its subscription is dropped, the middleware goes on.
+                factory.Abort();
+                Task<bool> sent = Task.Run(() => events.SendEventAndWaitForProcessing(VMxEventTypeEnum.VCGuiCommand)
+                    && events.SendEventAndWaitForProcessing(VMxEventTypeEnum.VCGuiCommand));
+                Assert.True(sent.Wait(10000) && sent.Result, "the middleware stopped answering");
+            }
+            finally
+            {
+                factory.Abort();
+            }
+        }
+
+        [CallbackBehavior(UseSynchronizationContext = false)]
+        private sealed class EventCallback : IVMxEventServiceCallbackV1
+        {
+            public readonly BlockingCollection<IVMxEventV1> Events = new BlockingCollection<IVMxEventV1>();
+
+            public void OnVCEvent(VMxEvent vcEvent)
+            {
+                Events.Add(vcEvent);
+            }
+        }
+
+        [Fact]
+        public void J15_RealtimeClientHoldsEachCycleOfItsComponentUntilItTransacts()
+        {
+            _path = MiddlewareFixture.OpenProject(_oa);
+            IVMxRealtimeEventServiceV1 realtime = _mw.Open<IVMxRealtimeEventServiceV1>();
+            Assert.False(realtime.RegisterForRealtimeEvents("NoSuchModule", "T1").Succeeded);
+            IVMxRealtimeEventSyncronisationV1 sync = realtime.RegisterForRealtimeEvents("PLCSimAdv", "T1").Value;
+            // The client's side, in the middleware's process: named semaphores do not cross processes under Mono.
+            VCSemaphore executeDone = new VCSemaphore(sync.SyncElementExecuteDoneName);
+            VCSemaphore transactDone = new VCSemaphore(sync.SyncElementTransactDoneName);
+            bool serving = true;
+            try
+            {
+                Assert.True(executeDone.Create(0, 1) && transactDone.Create(0, 1));
+                long[] counts = new long[3];
+                for (int cycle = 0; cycle < counts.Length; cycle++)
+                {
+                    Assert.True(executeDone.GetWaitHandle().WaitOne(5000));
+                    counts[cycle] = Executed("PLCSimAdv");
+                    Thread.Sleep(100);
+                    Assert.Equal(counts[cycle], Executed("PLCSimAdv"));
+                    transactDone.Release();
+                }
+                Assert.Equal(new[] { counts[0], counts[0] + 1, counts[0] + 2 }, counts);
+            }
+            finally
+            {
+                // Served until shut down: a cycle waits for the client as long as it is registered.
+                Task served = Task.Run(() =>
+                {
+                    while (serving)
+                    {
+                        if (executeDone.GetWaitHandle()?.WaitOne(100) == true)
+                        {
+                            transactDone.Release();
+                        }
+                    }
+                });
+                _mw.CloseProject(_oa, _path);
+                Assert.True(realtime.UnregisterForRealtimeEvents("PLCSimAdv", "T1"));
+                serving = false;
+                served.Wait();
+                executeDone.Dispose();
+                transactDone.Dispose();
+            }
         }
 
         [Fact]
