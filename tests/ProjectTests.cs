@@ -164,6 +164,28 @@ namespace Siemens.VirtualPlatform.Middleware.Tests
         }
 
         [Fact]
+        public void J25_TheNcuReportsItsMemoryCardAndWhetherItHoldsThe3DModel()
+        {
+            IVMxBackendServiceV1 backends = _mw.Open<IVMxBackendServiceV1>();
+            Assert.False(backends.GetMemoryCardDirectory().Succeeded);
+            Assert.Equal(Success, Oa("VC_OA_OPENPROJECT", CopyOfTemplate()));
+            string card = Path.Combine(Backend, "card");
+            Assert.Equal(card, backends.GetMemoryCardDirectory().Value);
+            Assert.False(backends.HasMemoryCard3DModell());
+            string model = Path.Combine(card, "oem", "sinumerik", "3d", "model");
+            Directory.CreateDirectory(model);
+            try
+            {
+                File.WriteAllText(Path.Combine(model, "oa3d_machine_model.xml"), "<model />");
+                Assert.True(backends.HasMemoryCard3DModell());
+            }
+            finally
+            {
+                Directory.Delete(Path.Combine(card, "oem"), true);
+            }
+        }
+
+        [Fact]
         public void Open_RefusesAMissingOrInvalidFileAndASecondProject()
         {
             File.WriteAllText(_path, "no compound file");

@@ -1,7 +1,7 @@
 // Stand-in for the NC kernel's shared-memory data dictionary: one catalog in a named
 // memory-mapped file, in the layout that the middleware's VMxOADataDictionaryAccessService
 // documents (src/OA/VMxOADataDictionaryAccessService.cs); only the scalar value types the
-// NC kernel uses.
+// NC kernel uses, and writing the one String value of the NCU's catalog.
 using System;
 using System.IO;
 using System.IO.MemoryMappedFiles;
@@ -23,6 +23,10 @@ namespace Siemens.VirtualPlatform.SimNck
         private const int RecordSize = 352;
         private const int NameChars = 128;
         private const int ComponentChars = 32;
+        private const int StringChars = 256;
+
+        /// <summary>Size of a String value: uint32 length, then 256 UTF-16 units.</summary>
+        public const int StringSize = 4 + 2 * StringChars;
 
         private MemoryMappedFile _map;
         private MemoryMappedViewAccessor _view;
@@ -207,6 +211,22 @@ namespace Siemens.VirtualPlatform.SimNck
                 default: _view.Write(offset, (double)value); break;
             }
 
+            return true;
+        }
+
+        /// <summary>
+        /// Writes a String value (at most 256 characters).
+        /// </summary>
+        public bool WriteString(long offset, string text)
+        {
+            if (text.Length > StringChars || offset < 0 || offset + StringSize > _view.Capacity)
+            {
+                SLBTracer.Text(BTraceLevel.Err, "simNCK: can't write the string {0} at {1}!", text, offset);
+                return false;
+            }
+
+            _view.Write(offset, (uint)text.Length);
+            WriteText(offset + 4, text, StringChars);
             return true;
         }
 

@@ -1,6 +1,7 @@
 // Stand-in for the NC kernel ("simNCK") of the virtual machine: the managed simulation
 // component that the middleware loads through MEF. It simulates no machine; it owns the
-// catalog NCK_CATALOG with the variables the jobs read back, answers the perform commands,
+// catalog NCK_CATALOG with the variables the jobs read back and the NCU's catalog NCU_CATALOG
+// with the path of its memory card (the folder card/ of the backend), answers the perform commands,
 // raises the controller events and keeps its machine variables in the project file.
 using System;
 using System.Collections.Generic;
@@ -20,7 +21,7 @@ using Siemens.VirtualPlatform.Middleware.Interfaces.Internal;
 namespace Siemens.VirtualPlatform.SimNck
 {
     /// <summary>
-    /// The NC kernel. Life cycle: Load, FctRegisterCallback, FctSetup (makes the catalog, so that
+    /// The NC kernel. Life cycle: Load, FctRegisterCallback, FctSetup (makes the catalogs, so that
     /// the middleware can open it on OwnershipGranted), FctStart, FctLoadCommand, FctBoot (raises
     /// NcuIsStarted, then MachineParChangedAkn), FctExecute each scheduler cycle, FctShutdown
     /// (raises MachineParUnderChangedAkn, then NcuIsStopped), FctStop, FctTeardown (closes the
@@ -38,6 +39,13 @@ namespace Siemens.VirtualPlatform.SimNck
         /// <summary>Unique ids of the records: this base plus the record's index (below 0x80000000).</summary>
         public const uint UniqueIdBase = 0x00100000;
 
+        /// <summary>The NCU's catalog (component "NCU" in vmxbackend.xml) and its one entry, the
+        /// memory card folder; the card is the folder card/ beside the backend's bin/.</summary>
+        public const string NcuComponentName = "NCU";
+        public const string NcuCatalogName = "NCU_CATALOG";
+        public const string CardPathEntryName = "CardPath";
+        private const uint NcuUniqueIdBase = 0x00200000;
+
         /// <summary>The middleware's dynamic catalog (VMxOACommService) that holds WriteNumericDataValue.</summary>
         private const string MailboxCatalogName = "OA_SVCC";
         private const string MailboxEntryName = "WriteNumericDataValue";
@@ -53,6 +61,7 @@ namespace Siemens.VirtualPlatform.SimNck
         private readonly HashSet<string> _jobLists = new HashSet<string>();
         private SimNckEventSender _eventSender;
         private SimNckCatalog _catalog;
+        private SimNckCatalog _ncuCatalog;
         private uint _controllerId;
         private bool _loaded;
         private bool _booted;
@@ -140,12 +149,17 @@ namespace Siemens.VirtualPlatform.SimNck
                 }
 
                 ResetMachineVariables();
+                if (!CreateNcuCatalog())
+                {
+                    CloseCatalog();
+                    return false;
+                }
                 return true;
             }
         }
 
         /// <summary>
-        /// Closes the catalog and forgets the job lists.
+        /// Closes the catalogs and forgets the job lists.
         /// </summary>
         public bool FctTeardown()
         {
@@ -765,10 +779,39 @@ namespace Siemens.VirtualPlatform.SimNck
             WriteSlot(SimNckVariables.SysClockCycleTime, SimNckVariables.DefaultSysClockCycleTime);
         }
 
+        /// <summary>
+        /// Makes the NCU's catalog with the String entry CardPath, the memory card folder (made
+        /// when missing).
+        /// </summary>
+        private bool CreateNcuCatalog()
+        {
+            string cardPath = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(SimNckController).Assembly.Location), "..", "card"));
+            try
+            {
+                Directory.CreateDirectory(cardPath);
+            }
+            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
+            {
+                SLBTracer.Text(BTraceLevel.Err, "simNCK: can't make the memory card {0}: {1}", cardPath, e.Message);
+                return false;
+            }
+
+            _ncuCatalog = SimNckCatalog.Create(NcuCatalogName, 1, SimNckCatalog.StringSize);
+            if (_ncuCatalog == null)
+            {
+                return false;
+            }
+
+            var record = new SimNckRecord(CardPathEntryName, NcuUniqueIdBase, VMxOADataTypeEnum.String, VMxOAAccessEnum.Read, _ncuCatalog.ValueAreaOffset);
+            return _ncuCatalog.AddRecord(record, NcuComponentName) && _ncuCatalog.WriteString(record.Offset, cardPath);
+        }
+
         private void CloseCatalog()
         {
             _catalog?.Dispose();
             _catalog = null;
+            _ncuCatalog?.Dispose();
+            _ncuCatalog = null;
             _records.Clear();
             _jobLists.Clear();
             _booted = false;

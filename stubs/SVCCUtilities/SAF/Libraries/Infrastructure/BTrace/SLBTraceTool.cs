@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 
 namespace Siemens.SAF.Libraries.Infrastructure.BTrace
@@ -24,20 +25,14 @@ namespace Siemens.SAF.Libraries.Infrastructure.BTrace
         private static int _processId;
 
         /// <summary>
-        /// Traces a format string with integer arguments.
+        /// Traces a printf-style format string with integer arguments: each %d takes the next
+        /// argument.
         /// </summary>
         public static void Trace(SLBTraceLevelProvider lvl, string fmt, params int[] args)
         {
-            object[] boxed = null;
-            if (args != null)
-            {
-                boxed = new object[args.Length];
-                for (int i = 0; i < args.Length; i++)
-                {
-                    boxed[i] = args[i];
-                }
-            }
-            Write(lvl, Format(fmt, boxed));
+            int next = 0;
+            Write(lvl, Regex.Replace(fmt ?? string.Empty, "%d", match => args != null && next < args.Length
+                ? args[next++].ToString(CultureInfo.InvariantCulture) : match.Value));
         }
 
         /// <summary>
