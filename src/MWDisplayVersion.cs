@@ -176,6 +176,9 @@ namespace Siemens.VirtualPlatform.Middleware
                 SetDefaultProperties();
                 return false;
             }
+            // The parts that the short form does not name (Build, and SP or HF when missing) are 0,
+            // whatever the instance held before.
+            SetDefaultProperties();
 
             ushort u = 0;
             if (!UInt16.TryParse(parts[0], out u))
@@ -195,7 +198,7 @@ namespace Siemens.VirtualPlatform.Middleware
             Minor = u;
             u = 0;
 
-            // With no SP and no HF, the service pack and hotfix keep the values they already had.
+            // With no SP and no HF, the service pack and hotfix stay 0.
             if (parts.Length < 3)
                 return true;
 

@@ -95,6 +95,11 @@ namespace Siemens.VirtualPlatform.Middleware
                 }
             }
 
+            foreach (Process proc in processes)
+            {
+                proc.Dispose();
+            }
+
             return hwnd;
         }
 

@@ -644,10 +644,10 @@ namespace Siemens.VirtualPlatform.Middleware
                 if (!_serviceProvider.ProjectService.CloseProject())
                 {
                     SetErrorState();
-                    VMxBTracer.Trace(SLBTraceLevelProvider.Err(), "OpenProject failed!");
+                    VMxBTracer.Trace(SLBTraceLevelProvider.Err(), "CloseProject failed!");
                     return new VCResult<IVMxErrorInfoV1>(
                         new VCErrorInfo(
-                            openProjectResult.Value),
+                            VMxErrorCodes.E_CLOSE_PROJECT_FAILED),
                         false);
                 }
 
@@ -832,6 +832,7 @@ namespace Siemens.VirtualPlatform.Middleware
             if (_serviceProvider.BackendService.HasJoinedBackend() && !_serviceProvider.ComponentService.StopComponents())
             {
                 VMxBTracer.Trace(SLBTraceLevelProvider.Err(), "StopComponents failed!");
+                SetErrorState();
                 return new VCResult<IVMxErrorInfoV1>(
                     new VCErrorInfo(
                         VMxErrorCodes.E_CLOSE_PROJECT_FAILED),
@@ -1269,8 +1270,7 @@ namespace Siemens.VirtualPlatform.Middleware
                     return false;
                 }
             }
-            _serviceProvider.ProjectService.OpenProject(newFile);
-            return true;
+            return _serviceProvider.ProjectService.OpenProject(newFile);
         }
 
         /// <summary>

@@ -57,12 +57,11 @@ namespace Siemens.VirtualPlatform.Middleware
             IntPtr parentHandle = IntPtr.Zero;
             try
             {
-                // FromVisual returns null before the window has a presentation source. The cast
-                // then yields null, and reading Handle throws a NullReferenceException, which this
-                // catch does not handle.
+                // FromVisual returns null before the window has a presentation source and after it
+                // is closed; reading Handle then throws a NullReferenceException, caught below.
                 parentHandle = ((System.Windows.Interop.HwndSource)System.Windows.PresentationSource.FromVisual(this)).Handle;
             }
-            catch (ArgumentNullException e)
+            catch (Exception e) when (e is ArgumentNullException || e is NullReferenceException)
             {
                 VMxBTracer.Text(SLBTraceLevelProvider.Err(), "Can't get main window handle Exception: {0}!", e.ToString());
                 return false;

@@ -84,8 +84,8 @@ namespace Siemens.VirtualPlatform.Middleware
         /// <see cref="IMWViewletHostingService.LoadViewlets"></see>
         public bool LoadViewlets()
         {
-            // A new window is created on every call, so calling this twice drops the reference to
-            // the earlier window without closing it.
+            // A new window is created on every call; an earlier one is closed first.
+            _hmiContainerWindow?.Close();
             _hmiContainerWindow = new MWViewletContainerWindow();
             try
             {

@@ -101,6 +101,11 @@ namespace Siemens.VirtualPlatform.Middleware
             if (result.Succeeded == false)
             {
                 VMxBTracer.Trace(SLBTraceLevelProvider.Err(), "StopSchedulerIfWorked failed!");
+                // The blocking state left above is restored before giving up.
+                if (leaveBlockingState)
+                {
+                    _procedureTools.RestoreOALeaveBlockingState();
+                }
                 return false;
             }
             // True only if scheduling was running and got paused, so an already paused scheduler
@@ -108,15 +113,16 @@ namespace Siemens.VirtualPlatform.Middleware
             resumeScheduler = result.Value;
          }
 
-         // Stops at the first failing action; the remaining actions are skipped.
+         // Stops at the first failing action; the remaining actions are skipped, but the restore and
+         // resume steps below still run before the failure is returned.
+         bool actionsSucceeded = true;
          foreach (VMxXmlAction procedureAction in procedure.Actions)
          {
             if (!ExecuteAction(procedureAction))
             {
                VMxBTracer.Text(SLBTraceLevelProvider.Err(), "ExecuteAction {0} failed!", procedureAction.ToString());
-               // An early return here skips the restore and resume steps below, leaving scheduling
-               // paused.
-               return false;
+               actionsSucceeded = false;
+               break;
             }
          }
          
@@ -147,6 +153,11 @@ namespace Siemens.VirtualPlatform.Middleware
                   return false;
                }
             }
+         }
+
+         if (!actionsSucceeded)
+         {
+            return false;
          }
 
          // Runs for every successful procedure, whether or not scheduling was suspended.

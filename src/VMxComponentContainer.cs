@@ -38,8 +38,8 @@ namespace Siemens.VirtualPlatform.Middleware
             try
             {
                 // Reverse load order, used so components can be torn down opposite to how they
-                // came up.
-                iterator = this.OrderByDescending(e => e.Info.LoadOrder).ToList().GetEnumerator();
+                // came up: the exact reverse of the ascending order, ties included.
+                iterator = this.OrderBy(e => e.Info.LoadOrder).Reverse().ToList().GetEnumerator();
             }
             catch (ArgumentNullException e)
             {

@@ -44,12 +44,13 @@ namespace Siemens.VirtualPlatform.Middleware
       VMxComponentReader componentReader = new VMxComponentReader(_eventService, _backendService, _serviceProvider?.SampleDataChangedCallback);
 
       var componentResult = componentReader.ReadAndValidateComponentList();
-      // On a failed read, Components keeps whatever it held before, which is null on a first load,
-      // and the loader is still built from it.
-      if (componentResult.Succeeded)
+      // A failed read fails the load; no loader is built over an old or missing list.
+      if (!componentResult.Succeeded)
       {
-        Components = componentResult.Value;
+        VMxBTracer.Trace(SLBTraceLevelProvider.Err(), "Failed to read component list!");
+        return false;
       }
+      Components = componentResult.Value;
 
       // The loader is recreated on every Load, so Load must run before any method that checks
       // _componentLoader for null.

@@ -70,6 +70,8 @@ namespace Siemens.VirtualPlatform.Middleware
 
 			// Subscribe before starting the thread so the eThreadStarted notification cannot be
 			// raised before anyone listens.
+			// Taken off first, so a restart does not add the handler a second time.
+			_vcObserverThreadObj.ThreadEventListener -= OnVCThreadEvent;
 			_vcObserverThreadObj.ThreadEventListener += OnVCThreadEvent;
 			_vcObserverThread = new Thread(_vcObserverThreadObj.DoWork);
 			_vcObserverThread.Start();

@@ -62,18 +62,23 @@ namespace Siemens.VirtualPlatform.Middleware
 			if (!this.IsMWInternalEvent(args.Event.EventType))
 			{
 				// External Events
-				try
+				EventHandler<IVMxEventArgsV1> wcfClientEventArose = this.WCFClientEventArose;
+				if (wcfClientEventArose != null)
 				{
-					// Only CommunicationException is caught, so one failing WCF client cannot
-					// break event delivery to the caller; other exception types still propagate.
-					if (this.WCFClientEventArose != null)
+					// Each client is called on its own, and only CommunicationException is caught, so
+					// one failing WCF client cannot keep the event from the caller or the later
+					// clients; other exception types still propagate.
+					foreach (EventHandler<IVMxEventArgsV1> wcfClient in wcfClientEventArose.GetInvocationList())
 					{
-						this.WCFClientEventArose(null, args);
+						try
+						{
+							wcfClient(null, args);
+						}
+						catch (CommunicationException ex)
+						{
+							SLBTracer.Text(SLBTraceLevelProvider.Err(), "Could not send event over WCF: {0}", ex);
+						}
 					}
-				}
-				catch (CommunicationException ex)
-				{
-					SLBTracer.Text(SLBTraceLevelProvider.Err(), "Could not send event over WCF: {0}", ex);
 				}
 			}
 		}

@@ -29,6 +29,21 @@ namespace Siemens.VirtualPlatform.Middleware
             return !(Id == 0);
         }
 
+        /// <summary>
+        /// Tickets with the same Id are the same ticket, so a finished ticket reported as another
+        /// instance still finds the entries kept for it.
+        /// </summary>
+        public override bool Equals(object obj)
+        {
+            IMWEventTicket other = obj as IMWEventTicket;
+            return other != null && other.Id == Id;
+        }
+
+        public override int GetHashCode()
+        {
+            return Id.GetHashCode();
+        }
+
         public override string ToString()
         {
             return string.Format(

@@ -47,16 +47,18 @@ namespace Siemens.VirtualPlatform.Middleware
         /// </summary>
         public bool Lock( string fileToLockPath, bool allowExternalReading )
         {
+            // Compared before the path is taken over, so only the file already locked counts as
+            // locked.
+            if( _isLocked && _fileToLockPath == fileToLockPath )
+            {
+                VMxBTracer.Text( BTrace.SLBTraceLevelProvider.Err(), "File {0} already locked!", fileToLockPath );
+                return true;
+            }
             _fileToLockPath = fileToLockPath;
             if( !new SUFileHelper( _fileToLockPath, false ).Exists() )
             {
                 VMxBTracer.Text( BTrace.SLBTraceLevelProvider.Err(), "File {0} dosen't exist!", _fileToLockPath );
                 return false;
-            }
-            if( _isLocked && _fileToLockPath == fileToLockPath )
-            {
-                VMxBTracer.Text( BTrace.SLBTraceLevelProvider.Err(), "File {0} already locked!", fileToLockPath );
-                return true;
             }
             try
             {

@@ -242,6 +242,9 @@ namespace Siemens.VirtualPlatform.Middleware
             }
 
             _maximumPeriod = maxPeriodNumber.Value;
+            // Cycles counted before (or under an earlier period) start no group here: the next
+            // group of _maximumPeriod cycles is counted from zero.
+            _cycleCounter = 0;
             _sysClockCyleTimeMilliseconds = sysClockCyleTimeMilliseconds.Value;
             // The expected time for one full group of cycles; for example, 2 ms × 4 periods = 8
             // ms.

@@ -718,7 +718,7 @@ namespace Siemens.VirtualPlatform.Middleware
                 return true;
             }
 
-            if (_serviceProvider == null || _serviceProvider.ComponentService == null || _serviceProvider.ProjectService == null) 
+            if (_serviceProvider == null || _serviceProvider.ComponentService == null || _serviceProvider.BackendService == null) 
             { 
                 VMxBTracer.Text(BTraceLevel.Err, "Can't access service provider!"); 
                 return false; 
@@ -762,6 +762,8 @@ namespace Siemens.VirtualPlatform.Middleware
             {
                 if (disposing)
                 {
+                    // Events no longer reach the event manager, whose semaphores go below.
+                    _serviceProvider?.EventService?.UnregisterForEvents(_oaEventManager.OnVCEvent);
                     if (_oaReadySignalSemaphore != null)
                     {
                         _oaReadySignalSemaphore.Dispose();

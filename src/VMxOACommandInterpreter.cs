@@ -207,8 +207,8 @@ namespace Siemens.VirtualPlatform.Middleware
             }
 
             // Starting a session and registering its job list are two steps. If registration
-            // fails, the session from step one is not ended here, yet the caller only gets a
-            // default result.
+            // fails, the session from step one is ended again and the caller gets a default
+            // result.
             IVCResult<uint> result = _sessionCommands.StartSessionCommand();
             if (!result.Succeeded)
             {
@@ -221,6 +221,7 @@ namespace Siemens.VirtualPlatform.Middleware
             if (!_sessionCommands.RegisterJoblistCommand(result.Value, jobListName))
             {
                 VMxBTracer.Trace(SLBTraceLevelProvider.Err(), "Can't register joblist!");
+                _sessionCommands.EndSessionCommand(result.Value);
                 return new VCResult<uint>();
             }         
 
@@ -245,9 +246,13 @@ namespace Siemens.VirtualPlatform.Middleware
 
             // The job list is built before the id check. If adding fails it is just dropped.
             IMWOAJobList jobList = new Middleware.OA.VMxOAJobList(jobListName, jobListSize);
-            // Example: after creating ids 0, 1 and 2 and releasing 1, Count is 2. The next create
-            // tries id 2, which already exists, and gets a default result.
-            uint jobListID = (uint)_jobLists.Count;
+            // The lowest free id: after creating ids 0, 1 and 2 and releasing 1, the next create
+            // gets id 1 again.
+            uint jobListID = 0;
+            while (_jobLists.ContainsKey(jobListID))
+            {
+                jobListID++;
+            }
 
             try
             {

@@ -116,7 +116,7 @@ namespace Siemens.VirtualPlatform.Middleware
             SUFileHelper fileHelper = new SUFileHelper(filePathResult.Value, false);
             if (!fileHelper.Exists())
             {
-                VMxBTracer.Text("File <" + filePathResult + "> does not exist");
+                VMxBTracer.Text("File <" + filePathResult.Value + "> does not exist");
                 _sendResponse.SendResponse(openCommand, "VC_CMD_RETDETAILS_FILE_NOT_FOUND", false);
                 return false;
             }
@@ -231,7 +231,7 @@ namespace Siemens.VirtualPlatform.Middleware
             // Creation refuses to overwrite; an existing file is reported as FILE_CREATION_FAILED.
             if (fileHelper.Exists())
             {
-                VMxBTracer.Text("File <" + filePathResult + "> does already exist");
+                VMxBTracer.Text("File <" + filePathResult.Value + "> does already exist");
                 _sendResponse.SendResponse(createCommand, "VC_CMD_RETDETAILS_FILE_CREATION_FAILED", false);
                 return false;
             }

@@ -154,7 +154,8 @@ namespace Siemens.VirtualPlatform.Middleware
             VMxOAVersion supportedVersion = new VMxOAVersion(1, 0);
             parameter versionResultParameter = null;
 
-            // Any client version other than 1.0 is rejected here, before a licence is requested.
+            // A client version of another major number is rejected here (!= compares the major
+            // numbers only), before a licence is requested.
             if (version != supportedVersion)
             {
                 VMxBTracer.Trace(SLBTraceLevelProvider.Err(), "OA interface versions are incompatible!");
@@ -204,13 +205,19 @@ namespace Siemens.VirtualPlatform.Middleware
             if (!startSessionResult.Item1.Succeeded)
             {
                 VMxBTracer.Trace(SLBTraceLevelProvider.Err(), "Session could not be started!");
+                // The optional licence granted above goes back, as no session holds it.
+                _serviceProvider.LicenseService.FreeOptionalLicense(VMxOptionalLicenseTypeEnum.OA);
                 _sendResponse.SendResponse(startSessionCommand, startSessionResult.Item2, false);
                 return false;
             }
 
             // send positive response
             List<parameter> parameters = CreateParameterListForResponse(startSessionResult.Item1.Value);
-            parameters.Add(versionResultParameter);
+            // The version warning is added only when there is one (a version other than 1.0).
+            if (versionResultParameter != null)
+            {
+                parameters.Add(versionResultParameter);
+            }
             if (!_sendResponse.SendResponseWithReturnValues(startSessionCommand, parameters, true))
             {
                 // If sending fails, the started session and the granted licence stay in place, and

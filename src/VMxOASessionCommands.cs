@@ -67,12 +67,13 @@ namespace Siemens.VirtualPlatform.Middleware
                         "Failed to register oa client!");
                     return Tuple.Create(oaClientRegisterResult, "VC_CMD_RETDETAILS_INTERNAL_ERROR");
                 }
-                // A failed notification returns an error, but the client stays registered.
+                // A failed notification returns an error, and the client is unregistered again.
                 if (!SendEventWithSessionIdParameter(VMxEventTypeEnum.NotifyClientConnect, registeredClientResult.Value))
                 {
                     VMxBTracer.Trace(
                         SLBTraceLevelProvider.Err(),
                         "Failed to notify register of oa client!");
+                    UnregisterOAClient(registeredClientResult.Value);
                     return Tuple.Create(oaClientRegisterResult, "VC_CMD_RETDETAILS_INTERNAL_ERROR");
                 }
             }

@@ -64,10 +64,10 @@ namespace Siemens.VirtualPlatform.Middleware
                             return _sendResponse.SendResponse(receivedCommand, false);
                         }
                         break;
-                    // The application is still shut down here even though failure was reported to
-                    // the caller, and the return value is that of the shutdown.
+                    // Only the application runs: success is answered before the shutdown, as below,
+                    // and the return value is that of the shutdown.
                     case MWMachineStateEnum.APPLICATION_RUNNING:
-                        _sendResponse.SendResponse(receivedCommand, false);
+                        _sendResponse.SendResponse(receivedCommand, true);
                         return _serviceProvider.SessionStateController.ShutdownApplication();
                     case MWMachineStateEnum.INTIAL_SCREEN:
                         break;

@@ -120,7 +120,7 @@ namespace Siemens.VirtualPlatform.Middleware
                 return false;
             }
 
-            // Equality uses both numbers and ignores Valid, whereas GetHashCode includes Valid.
+            // Equality uses both numbers and ignores Valid, and so does GetHashCode.
             return this == obj as VMxOAVersion;
         }
 
@@ -130,9 +130,9 @@ namespace Siemens.VirtualPlatform.Middleware
         /// <returns>The hash value.</returns>
         public override int GetHashCode()
         {
-            // Example: "2.3" gives 2*1048576 + 3*4096 + 1 = 2109441; minors of 256 or more overlap
+            // Example: "2.3" gives 2*1048576 + 3*4096 = 2109440; minors of 256 or more overlap
             // the major range.
-            return (this.MajorVersion * 1048576) + (this.MinorVersion * 4096) + Convert.ToInt32(this.Valid);
+            return (this.MajorVersion * 1048576) + (this.MinorVersion * 4096);
         }
 
         /// <summary>

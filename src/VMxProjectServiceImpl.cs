@@ -191,14 +191,14 @@ namespace Siemens.VirtualPlatform.Middleware
 
             SendEvent(VMxEventTypeEnum.ProjectOpeningStarted);
 
-            VMxBTracer.Text(SLBTraceLevelProvider.Inf, "Project {0} opened successful", _projectFile);
-            // When locking fails, the method returns false, but _projectFile keeps the new path,
-            // so HasProjectFile stays true afterwards.
+            // When locking fails, the path is cleared again, so no project counts as open.
             if (!LockProjectFile())
             {
                 VMxBTracer.Trace(SLBTraceLevelProvider.Err, "LockProjectFile failed!");
+                _projectFile = string.Empty;
                 return false;
             }
+            VMxBTracer.Text(SLBTraceLevelProvider.Inf, "Project {0} opened successful", _projectFile);
 
             return true;
         }

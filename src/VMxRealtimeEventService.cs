@@ -76,12 +76,14 @@ namespace Siemens.VirtualPlatform.Middleware
                     return new VCResult<IVMxRealtimeEventSyncronisationV1>();
                 }
 
-                // If creating the sync objects fails, the entry stays in the dictionary; a retry with
-                // the same names is then refused as a duplicate.
+                // If creating the sync objects fails, the entry is disposed and removed again, so a
+                // retry with the same names is not refused as a duplicate.
                 if (!_eventSyncronisationDictionary[moduleName][uniqueClientName].CreateSyncObjects())
                 {
                     VMxBTracer.Text(SLBTraceLevelProvider.Err(), "error: create sync objects! --> module: {0} client: {1}",
                                     moduleName, uniqueClientName);
+                    _eventSyncronisationDictionary[moduleName][uniqueClientName].Dispose();
+                    _eventSyncronisationDictionary[moduleName].Remove(uniqueClientName);
                     return new VCResult<IVMxRealtimeEventSyncronisationV1>();
                 }
                 return new VCResult<IVMxRealtimeEventSyncronisationV1>
@@ -97,8 +99,8 @@ namespace Siemens.VirtualPlatform.Middleware
         /// <returns>success</returns>
         public bool UnregisterForRealtimeEvents(string moduleName, string uniqueClientName)
         {
-            // A null moduleName reaches ContainsKey before the blank check and may throw there.
-            if (!_eventSyncronisationDictionary.ContainsKey(moduleName) || String.IsNullOrWhiteSpace(uniqueClientName))
+            // A null moduleName is refused before it reaches ContainsKey, which would throw.
+            if (moduleName == null || !_eventSyncronisationDictionary.ContainsKey(moduleName) || String.IsNullOrWhiteSpace(uniqueClientName))
             {
                 VMxBTracer.Trace(SLBTraceLevelProvider.Err(), "Error unregister realtime event (moduleName) -> event not found!");
                 return false;

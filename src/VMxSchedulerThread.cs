@@ -1,6 +1,7 @@
 using System;
 using System.Threading;
 using System.Diagnostics;
+using System.Runtime.CompilerServices;
 using Siemens.SAF.Libraries.Infrastructure.BTrace;
 using Siemens.VirtualCommisioning.Utilities;
 using Siemens.VirtualCommisioning.Utilities.Interfaces;
@@ -128,6 +129,10 @@ namespace Siemens.VirtualPlatform.Middleware
 
 			// Set before TearDown so RequestState is refused from here on.
 			_schedulerState = VMxSchedulerState.Stopped;
+			// A request that the loop no longer reached is answered, so its caller does not wait
+			// forever; RequestState then reports that the state was not applied.
+			_schedulerStateRequested = VMxSchedulerState.Unknown;
+			_threadStateCommitEvent?.Set();
 
 			if (!_schedulingStrategy.TearDown())
 			{
@@ -149,6 +154,8 @@ namespace Siemens.VirtualPlatform.Middleware
 		 * change can't be execeuted at that time (e.g. scheduling thread is
 		 * not active).
 		 */
+        // One request at a time: a second caller waits until the first one's request is applied.
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public bool RequestState(VMxSchedulerState requestedState)
 		{
             // Unknown means no request is pending; only one request may be outstanding at a time.
@@ -209,7 +216,7 @@ namespace Siemens.VirtualPlatform.Middleware
 
 			VMxBTracer.Trace(SLBTraceLevelProvider.Inf(), "Scheduler state change finished");
 
-			return true;
+			return _schedulerState == requestedState;
         }
 
 		public bool IsRunning()
@@ -271,8 +278,11 @@ namespace Siemens.VirtualPlatform.Middleware
             // more cycle before the loop check.
             VMxBTracer.Text(SLBTraceLevelProvider.Inf(), "Scheduler state switched to {0}", _schedulerStateRequested);
 
-			// got some state change request...
-			_schedulerState = _schedulerStateRequested;
+			// got some state change request... unless a stop came in meanwhile, which wins
+			if (!HaveToShutdown())
+			{
+				_schedulerState = _schedulerStateRequested;
+			}
 
 			// "resetting" request...
 			_schedulerStateRequested = VMxSchedulerState.Unknown;

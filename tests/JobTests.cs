@@ -4,6 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
+using Siemens.VirtualCommisioning.Utilities;
 using Siemens.VirtualPlatform.Middleware.Interfaces;
 using Xunit;
 
@@ -52,6 +53,12 @@ namespace Siemens.VirtualPlatform.Middleware.Tests
             using (EventRecorder events = new EventRecorder(_mw))
             using (OAClient oa = new OAClient())
             {
+                // Before the application is loaded the session is refused, and the OA licence
+                // taken for it is given back.
+                XElement refused = MiddlewareFixture.Oa(oa, "VC_OA_STARTSESSION", P("VC_OA_CMD_PARAM_VERSION", "string", "1.0"));
+                Assert.Equal("VC_CMD_RETDETAILS_NO_LICENSE", OAClient.Value(refused, Details));
+                Assert.DoesNotContain("cmvm_simit_connector", licence.Held);
+
                 _mw.LoadApplication();
                 XElement start = MiddlewareFixture.Oa(oa, "VC_OA_STARTSESSION", P("VC_OA_CMD_PARAM_VERSION", "string", "1.0"));
                 Assert.Equal("VC_CMD_RET_SUCCESS", OAClient.Value(start, Result));
@@ -65,6 +72,18 @@ namespace Siemens.VirtualPlatform.Middleware.Tests
                 XElement end = MiddlewareFixture.Oa(oa, "VC_OA_ENDSESSION", P("VC_OA_CMD_PARAM_SESSIONID", "uint32", id));
                 Assert.Equal("VC_CMD_RET_SUCCESS", OAClient.Value(end, Result));
                 Assert.DoesNotContain("cmvm_simit_connector", licence.Held);
+            }
+
+            // A released job list id is given out again, not one that is still in use.
+            IVMxOACommandServiceV1 jobLists = _mw.Open<IVMxOACommandServiceV1>();
+            uint[] ids = Enumerable.Range(0, 3).Select(i => jobLists.CreateJobListInstance("list" + i, 10).Value).ToArray();
+            Assert.True(jobLists.ReleaseJobListInstance(ids[0]));
+            IVCResult<uint> again = jobLists.CreateJobListInstance("again", 10);
+            Assert.True(again.Succeeded);
+            Assert.Equal(ids[0], again.Value);
+            foreach (uint id in ids.Skip(1).Concat(new[] { again.Value }))
+            {
+                Assert.True(jobLists.ReleaseJobListInstance(id));
             }
         }
 

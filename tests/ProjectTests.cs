@@ -197,7 +197,13 @@ namespace Siemens.VirtualPlatform.Middleware.Tests
             Assert.Equal(MWMachineStateEnum.E_SESSION_CLOSED, State);
 
             File.Delete(_path);
-            Assert.Equal(Success, Oa("VC_OA_OPENPROJECT", CopyOfTemplate()));
+            // A file that another holder keeps to itself cannot be locked: not opened.
+            using (new FileStream(CopyOfTemplate(), FileMode.Open, FileAccess.Read, FileShare.None))
+            {
+                Assert.False(_projects.OpenProject(_path));
+                Assert.False(_projects.HasProjectFile());
+            }
+            Assert.Equal(Success, Oa("VC_OA_OPENPROJECT", _path));
             Assert.Equal("VC_CMD_RETDETAILS_PROJECT_OPEN", Oa("VC_OA_OPENPROJECT", _path));
             Assert.Equal("VC_CMD_RETDETAILS_PROJECT_OPEN", Oa("VC_OA_CREATEPROJECT", _path + ".vcp", "6.20"));
         }

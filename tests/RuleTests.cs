@@ -1,6 +1,12 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.ServiceModel;
+using System.Threading;
 using System.Threading.Tasks;
 using Siemens.VirtualPlatform.Middleware.Interfaces;
+using Siemens.VirtualPlatform.Middleware.Interfaces.Internal;
 using Xunit;
 
 namespace Siemens.VirtualPlatform.Middleware.Tests
@@ -61,6 +67,10 @@ namespace Siemens.VirtualPlatform.Middleware.Tests
         public void Versions_OfEveryFormCompareAndInvalidOnesAreRefused()
         {
             Assert.True(new MWDisplayVersion("4.7 HF3").CompareTo(new MWDisplayVersion("4.7 SP1")) < 0);
+            // A short form parsed into an instance that held a long one keeps none of its parts.
+            MWDisplayVersion reused = new MWDisplayVersion("04.07.02.01.005");
+            Assert.True(reused.Parse("4.8"));
+            Assert.Equal(0, reused.CompareTo(new MWDisplayVersion("4.8")));
             VMxVersion version = new VMxVersion();
             Assert.False(version.Parse("4.7.2"));
             Assert.Equal(string.Empty, version.ToVersionString);
@@ -80,6 +90,104 @@ namespace Siemens.VirtualPlatform.Middleware.Tests
             Assert.False(tickets.ReturnTicket(first));
             Assert.False(tickets.ReturnTicket(second + 1));
             Assert.Equal(first, tickets.GetTicket().Value);
+        }
+
+        [Fact]
+        public void Components_AreTornDownInTheExactReverseOfTheirStartOrder()
+        {
+            VMxComponentContainer components = new VMxComponentContainer();
+            foreach (var (name, loadOrder) in new[] { ("A", 1), ("B", 1), ("C", 2) })
+            {
+                components.Add(new VMxComponent(null, new MWComponentInfo(null) { Name = name, LoadOrder = loadOrder, Path = name + ".none" }, null));
+            }
+            Assert.Equal(new[] { "A", "B", "C" }, Names(components.GetAscendingLoadOrderIterator()));
+            Assert.Equal(new[] { "C", "B", "A" }, Names(components.GetDescendingLoadOrderIterator()));
+        }
+
+        private static string[] Names(IEnumerator<IMWComponent> iterator)
+        {
+            List<string> names = new List<string>();
+            while (iterator.MoveNext())
+            {
+                names.Add(iterator.Current.Info.Name);
+            }
+            return names.ToArray();
+        }
+
+        [Fact]
+        public void Scheduler_AnswersAStateRequestThatTheEndingLoopNoLongerReaches()
+        {
+            using (FailingCycle cycle = new FailingCycle())
+            using (VMxEventService events = new VMxEventService(null))
+            {
+                VMxSchedulerThread scheduler = new VMxSchedulerThread(cycle, events, null);
+                Thread worker = new Thread(scheduler.DoWork);
+                worker.Start();
+                Assert.True(cycle.Running.Wait(5000));
+                Task<bool> pause = Task.Factory.StartNew(() => scheduler.RequestState(VMxSchedulerState.Pause), TaskCreationOptions.LongRunning);
+                Thread.Sleep(500);
+                cycle.Fail.Set();
+                Assert.True(pause.Wait(5000), "the request was never answered");
+                Assert.False(pause.Result);
+                worker.Join();
+            }
+        }
+
+        /// <summary>A scheduling strategy whose first cycle fails once the test lets it.</summary>
+        private sealed class FailingCycle : IMWSchedulerStrategy, IDisposable
+        {
+            public readonly ManualResetEventSlim Running = new ManualResetEventSlim();
+            public readonly ManualResetEventSlim Fail = new ManualResetEventSlim();
+
+            public IMWComponent CurrentScheduledElement => null;
+
+            public bool Setup() => true;
+
+            public bool TearDown() => true;
+
+            public bool DoScheduling()
+            {
+                Running.Set();
+                return !Fail.Wait(10000);
+            }
+
+            public void Dispose()
+            {
+                Running.Dispose();
+                Fail.Dispose();
+            }
+        }
+
+        [Fact]
+        public void Events_AFailingWcfClientDoesNotKeepTheEventFromTheOthers()
+        {
+            VMxEventListener listener = new VMxEventListener();
+            List<VMxEventTypeEnum> received = new List<VMxEventTypeEnum>();
+            listener.WCFClientRegisterForEvents((sender, args) => throw new CommunicationException("client gone"));
+            listener.WCFClientRegisterForEvents((sender, args) => received.Add(args.Event.EventType));
+            listener.OnVCEvent(null, new VMxEventArgs(new VMxEvent(0, VMxEventTypeEnum.VCPageLoaded, 0, 0, false)));
+            Assert.Equal(VMxEventTypeEnum.VCPageLoaded, Assert.Single(received));
+        }
+
+        [Fact]
+        public void FileLocker_LocksTheFileItIsGiven()
+        {
+            string first = Path.GetTempFileName();
+            string second = Path.GetTempFileName();
+            try
+            {
+                using (VMxFileLocker locker = new VMxFileLocker())
+                {
+                    Assert.True(locker.Lock(first, true));
+                    Assert.True(locker.Lock(second, true));
+                    Assert.Throws<IOException>(() => File.OpenWrite(second).Dispose());
+                }
+            }
+            finally
+            {
+                File.Delete(first);
+                File.Delete(second);
+            }
         }
 
         [Fact]

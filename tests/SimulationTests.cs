@@ -8,6 +8,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Siemens.VirtualCommisioning.Utilities;
 using Siemens.VirtualPlatform.Middleware.Interfaces;
+using Siemens.VirtualPlatform.Middleware.Interfaces.Internal;
 using Xunit;
 
 namespace Siemens.VirtualPlatform.Middleware.Tests
@@ -137,6 +138,26 @@ namespace Siemens.VirtualPlatform.Middleware.Tests
             }
             Assert.Equal(MWMachineStateEnum.Run, State);
             Assert.True(_mw.Provider.BackendServiceProvider.SchedulingService.IsRunning);
+
+            // A procedure that suspends the scheduling and then fails still lets the simulation go on.
+            VCProcedureProcessor processor = new VCProcedureProcessor(new FailingProcedure(),
+                new VMxProcedureTools(_mw.Provider.ComponentService, _mw.Provider.BackendServiceProvider.SchedulingService, _mw.Provider.OACommService),
+                _mw.Provider.ComponentService, _mw.Provider.StateOperationManager, _mw.Provider.NCUPerformanceService);
+            Assert.False(processor.ExecuteProcedure("Failing"));
+            Assert.True(_mw.Provider.BackendServiceProvider.SchedulingService.IsRunning);
+        }
+
+        /// <summary>One procedure that suspends the scheduling and boots a component that is not there.</summary>
+        private sealed class FailingProcedure : IMWProcedureProvider
+        {
+            public IVCResult<IMWXmlProcedureElement> GetProcedure(string procedureName)
+            {
+                VMxXmlActionQueue actions = new VMxXmlActionQueue();
+                actions.Enqueue(new VMxXmlAction { ModuleName = "NoSuchComponent", Function = "Boot" });
+                return new VCResult<IMWXmlProcedureElement>(new VMxXmlProcedureElement { Name = procedureName, SuspendScheduling = true, Actions = actions }, true);
+            }
+
+            public bool IsKnownProcedure(string procedureName) => true;
         }
 
         [Fact]

@@ -156,9 +156,9 @@ namespace Siemens.VirtualPlatform.Middleware.Tools
 
             try
             {
-                // Dispose on another thread can close the handle after the null check above; that
-                // case is caught below.
-                _waitHandle.Set();
+                // Dispose on another thread can close the handle after the null check above (caught
+                // below) or clear the field (read once here).
+                _waitHandle?.Set();
             }
             catch (ObjectDisposedException odExp)
             {
