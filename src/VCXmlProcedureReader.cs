@@ -55,12 +55,12 @@ namespace Siemens.VirtualPlatform.Middleware
             var r = xmlReader.ReadXPathItemsFromFile(filename: xmlFilePath, xPathToReadFrom: @"/siemens840evovc/procedures/procedure", domainAssemblyType: domainSchemaHelper.GetType(), searchForValidSchemaInNode: item =>
             {
                 VMxProgressTextEnum progressText;
-                var test = item.GetAttribute("progressTextResource", string.Empty);
+                var progressTextResource = item.GetAttribute("progressTextResource", string.Empty);
                 // An absent or unrecognised progressTextResource falls back to None and is only
                 // traced, not treated as an error.
-                if (!Enum.TryParse(test, out progressText))
+                if (!Enum.TryParse(progressTextResource, out progressText))
                 {
-                    VMxBTracer.Text(SLBTraceLevelProvider.Err(), "Could not get valid progressText, could not parse key '{0}'", test);
+                    VMxBTracer.Text(SLBTraceLevelProvider.Err(), "Could not get valid progressText, could not parse key '{0}'", progressTextResource);
                     progressText = VMxProgressTextEnum.None;
                 }
                 var e = new VMxXmlProcedureElement();
