@@ -32,18 +32,18 @@ namespace Siemens.VirtualPlatform.Middleware
                 VMxBTracer.Trace(SLBTraceLevelProvider.Err(), "IsValid failed!");
                 return new VCResult<VCXmlProcedureElementContainer>();
             }
-            var r = ReadProceduresFromFile(xmlFilePath);
-            if (!r.Succeeded)
+            var readResult = ReadProceduresFromFile(xmlFilePath);
+            if (!readResult.Succeeded)
             {
                 VMxBTracer.Text(SLBTraceLevelProvider.Err(), "ReadProceduresFromFile failed for file {0}!", xmlFilePath);
                 return new VCResult<VCXmlProcedureElementContainer>();
             }
-            if (!ValidateProcedures(procedureElements: r.Value))
+            if (!ValidateProcedures(procedureElements: readResult.Value))
             {
                 VMxBTracer.Trace(SLBTraceLevelProvider.Err(), "ValidateSchedulerSettings failed!");
                 return new VCResult<VCXmlProcedureElementContainer>();
             }
-            return r;
+            return readResult;
         }
         private VCResult<VCXmlProcedureElementContainer> ReadProceduresFromFile(string xmlFilePath)
         {
@@ -52,7 +52,7 @@ namespace Siemens.VirtualPlatform.Middleware
             var domainSchemaHelper = new VMxDomainAssemblyTypeHelper();
             // The callback runs once per procedure node; returning false marks the whole read as
             // failed.
-            var r = xmlReader.ReadXPathItemsFromFile(filename: xmlFilePath, xPathToReadFrom: @"/siemens840evovc/procedures/procedure", domainAssemblyType: domainSchemaHelper.GetType(), searchForValidSchemaInNode: item =>
+            var itemsRead = xmlReader.ReadXPathItemsFromFile(filename: xmlFilePath, xPathToReadFrom: @"/siemens840evovc/procedures/procedure", domainAssemblyType: domainSchemaHelper.GetType(), searchForValidSchemaInNode: item =>
             {
                 VMxProgressTextEnum progressText;
                 var progressTextResource = item.GetAttribute("progressTextResource", string.Empty);
@@ -81,7 +81,7 @@ namespace Siemens.VirtualPlatform.Middleware
                 vcProcedures.Add(e.Name, e);
                 return true;
             });
-            return new VCResult<VCXmlProcedureElementContainer>(value: vcProcedures, succeeded: r);
+            return new VCResult<VCXmlProcedureElementContainer>(value: vcProcedures, succeeded: itemsRead);
         }
         /// <summary>
         /// Only module names are checked here; function names and parameters are not validated.
@@ -111,7 +111,7 @@ namespace Siemens.VirtualPlatform.Middleware
         {
             var xmlProcedureActionQueue = new VMxXmlActionQueue();
             var xmlReader = new VCSettingXmlReader();
-            var r = xmlReader.ReadXPathItemsFromXmlString(xmlString: xmlContent, xPathToReadFrom: @"actions/action", searchForValidSchemaInNode: item =>
+            var itemsRead = xmlReader.ReadXPathItemsFromXmlString(xmlString: xmlContent, xPathToReadFrom: @"actions/action", searchForValidSchemaInNode: item =>
             {
                 var xmlProcedureAction = new VMxXmlAction();
                 xmlProcedureAction.ModuleName = item.GetAttribute("modulename", string.Empty);
@@ -120,14 +120,14 @@ namespace Siemens.VirtualPlatform.Middleware
                 xmlProcedureActionQueue.Enqueue(xmlProcedureAction);
                 return true;
             });
-            return new VCResult<VMxXmlActionQueue>(value: xmlProcedureActionQueue, succeeded: r);
+            return new VCResult<VMxXmlActionQueue>(value: xmlProcedureActionQueue, succeeded: itemsRead);
         }
         //Deserialize the command list
         public VCResult<MWXmlPerformCommandBuilder> ReadPerformaCommandFromString(string xmlContent)
         {
             var xmlPerformCommandBuilder = new MWXmlPerformCommandBuilder();
             var xmlReader = new VCSettingXmlReader();
-            var r = xmlReader.ReadXPathItemsFromXmlString(xmlString: xmlContent, xPathToReadFrom: @"commands/command", searchForValidSchemaInNode: item =>
+            var itemsRead = xmlReader.ReadXPathItemsFromXmlString(xmlString: xmlContent, xPathToReadFrom: @"commands/command", searchForValidSchemaInNode: item =>
             {
                 var xmlPerformCommand = new MWXmlPerformCommand();
                 xmlPerformCommand.Command = item.GetAttribute("name", string.Empty);
@@ -138,7 +138,7 @@ namespace Siemens.VirtualPlatform.Middleware
                 xmlPerformCommandBuilder.AddPerformCommand(xmlPerformCommand);
                 return true;
             });
-            return new VCResult<MWXmlPerformCommandBuilder>(value: xmlPerformCommandBuilder, succeeded: r);
+            return new VCResult<MWXmlPerformCommandBuilder>(value: xmlPerformCommandBuilder, succeeded: itemsRead);
         }
     }
 }
