@@ -33,19 +33,19 @@ namespace Siemens.VirtualPlatform.Middleware
             // an empty result.
             if (!xmlReader.ReadXPathItemsFromFile(filename: xmlFilePath, xPathToReadFrom: @"/siemens840evovc/events/event", domainAssemblyType: domainSchemaHelper.GetType(), searchForValidSchemaInNode: item =>
             {
-                var e = new VCXmlEventProcedureElement();
-                e.EventName = item.GetAttribute("name", string.Empty);
-                e.Procedure = item.GetAttribute("procedure", string.Empty);
+                var eventProcedure = new VCXmlEventProcedureElement();
+                eventProcedure.EventName = item.GetAttribute("name", string.Empty);
+                eventProcedure.Procedure = item.GetAttribute("procedure", string.Empty);
                 // Entries are keyed by the converted event enum, not the name, so two spellings
                 // mapping to the same event count as duplicates.
-                VMxEventTypeEnum eventId = VMxEventTypeConverter.GetEventEnumByName(e.EventName);
+                VMxEventTypeEnum eventId = VMxEventTypeConverter.GetEventEnumByName(eventProcedure.EventName);
                 if (vcEventProcedureDictionary.ContainsKey(eventId))
                 {
                     // Reports the XML node's name, not the event or procedure name.
                     VMxBTracer.Text(SLBTraceLevelProvider.Err(), "Procedure {0} has been already defined! Only one definition is allowed!", item.Name);
                     return false;
                 }
-                vcEventProcedureDictionary.Add(eventId, e);
+                vcEventProcedureDictionary.Add(eventId, eventProcedure);
                 return true;
             }))
             {
