@@ -63,22 +63,22 @@ namespace Siemens.VirtualPlatform.Middleware
                     VMxBTracer.Text(SLBTraceLevelProvider.Err(), "Could not get valid progressText, could not parse key '{0}'", progressTextResource);
                     progressText = VMxProgressTextEnum.None;
                 }
-                var e = new VMxXmlProcedureElement();
-                e.Name = item.GetAttribute("name", string.Empty);
-                e.SuspendScheduling = VCTypeStringConverter.ToBool(item.GetAttribute("suspendScheduling", string.Empty));
-                e.EnableProgress = VCTypeStringConverter.ToBool(item.GetAttribute("enableProgress", string.Empty));
-                e.ProgressText = progressText;
+                var procedure = new VMxXmlProcedureElement();
+                procedure.Name = item.GetAttribute("name", string.Empty);
+                procedure.SuspendScheduling = VCTypeStringConverter.ToBool(item.GetAttribute("suspendScheduling", string.Empty));
+                procedure.EnableProgress = VCTypeStringConverter.ToBool(item.GetAttribute("enableProgress", string.Empty));
+                procedure.ProgressText = progressText;
                 // Only the action queue is kept; whether parsing the actions succeeded is ignored
                 // here.
-                e.Actions = ReadActionListFromXmlString(item.InnerXml).Value;
+                procedure.Actions = ReadActionListFromXmlString(item.InnerXml).Value;
                 // Procedure names must be unique; the second definition fails the read and is not
                 // added.
-                if (vcProcedures.ContainsKey(e.Name))
+                if (vcProcedures.ContainsKey(procedure.Name))
                 {
-                    VMxBTracer.Text(SLBTraceLevelProvider.Err(), "Procedure {0} has been already defined! Only one definition is allowed!", e.Name);
+                    VMxBTracer.Text(SLBTraceLevelProvider.Err(), "Procedure {0} has been already defined! Only one definition is allowed!", procedure.Name);
                     return false;
                 }
-                vcProcedures.Add(e.Name, e);
+                vcProcedures.Add(procedure.Name, procedure);
                 return true;
             });
             return new VCResult<VCXmlProcedureElementContainer>(value: vcProcedures, succeeded: itemsRead);
