@@ -52,7 +52,7 @@ namespace Siemens.VirtualPlatform.Middleware
                 VMxBTracer.Text(SLBTraceLevelProvider.Err(), "ReadXPathItemsFromFile failed for file {0}!", xmlFilePath);
                 return new VCResult<VCXmlEventProcedureContainer>();
             }
-            if (!ValidateEventProcedureMapping(vCXmlProcedureElementContainer: vcEventProcedureDictionary))
+            if (!ValidateEventProcedureMapping(eventProcedureContainer: vcEventProcedureDictionary))
             {
                 VMxBTracer.Trace(SLBTraceLevelProvider.Err(), "ValidateEventProcedureMapping failed!");
                 return new VCResult<VCXmlEventProcedureContainer>();
@@ -62,14 +62,14 @@ namespace Siemens.VirtualPlatform.Middleware
         /// <summary>
         /// Fails on the first unknown procedure; an empty mapping passes.
         /// </summary>
-        private bool ValidateEventProcedureMapping(VCXmlEventProcedureContainer vCXmlProcedureElementContainer)
+        private bool ValidateEventProcedureMapping(VCXmlEventProcedureContainer eventProcedureContainer)
         {
             if (_vcProcedureProvider == null)
             {
                 VMxBTracer.Trace(SLBTraceLevelProvider.Err(), "Can't access procedure provider!");
                 return false;
             }
-            foreach (VCXmlEventProcedureElement item in vCXmlProcedureElementContainer.Values)
+            foreach (VCXmlEventProcedureElement item in eventProcedureContainer.Values)
             {
                 if (!_vcProcedureProvider.IsKnownProcedure(item.Procedure))
                 {
