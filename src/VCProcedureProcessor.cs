@@ -208,8 +208,8 @@ namespace Siemens.VirtualPlatform.Middleware
          {
             // The command text in FunctionParameter is parsed against the current component list
             // on every call.
-            VCXmlProcedureReader perfomaCommandBuilder = new VCXmlProcedureReader(_componentService.GetComponentList());
-            var perfomaCommandBuilderResult = perfomaCommandBuilder.ReadPerformaCommandFromString(item.FunctionParameter);
+            VCXmlProcedureReader procedureReader = new VCXmlProcedureReader(_componentService.GetComponentList());
+            var perfomaCommandBuilderResult = procedureReader.ReadPerformaCommandFromString(item.FunctionParameter);
             if (!perfomaCommandBuilderResult.Succeeded)
             {
                VMxBTracer.Trace(SLBTraceLevelProvider.Err(), "ReadPerformaCommandFromString failed!");
