@@ -1292,17 +1292,17 @@ namespace Siemens.VirtualPlatform.Middleware
                 return false;
             }
 
-            IVCResult<string> currentlySelectedPreReleaseResult =
+            IVCResult<string> displayVersionResult =
                 _serviceProvider.BackendService.GetCurrentlySelectedBackendDisplayVersion();
 
-            if (!currentlySelectedPreReleaseResult.Succeeded)
+            if (!displayVersionResult.Succeeded)
             {
                 VMxBTracer.Trace(SLBTraceLevelProvider.Err(), "could not get the display version of the currently selected backend!");
                 return false;
             }
 
             if (!_serviceProvider.ProjectService.SetVcpDisplayVersion(strProjectFilePath,
-                currentlySelectedPreReleaseResult.Value))
+                displayVersionResult.Value))
             {
                 VMxBTracer.Trace(SLBTraceLevelProvider.Err(), "can't write display version to vcp file!");
                 return false;
