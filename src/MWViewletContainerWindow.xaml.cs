@@ -54,12 +54,12 @@ namespace Siemens.VirtualPlatform.Middleware
         private bool EmbedViewletWindow()
         {
             MWEmbeddingHostWindowHelper helper = new MWEmbeddingHostWindowHelper("Siemens.Automation.Sinumerik.One.VMx.Open.HMI");
-            IntPtr parentHandle = IntPtr.Zero;
+            IntPtr windowHandle = IntPtr.Zero;
             try
             {
                 // FromVisual returns null before the window has a presentation source and after it
                 // is closed; reading Handle then throws a NullReferenceException, caught below.
-                parentHandle = ((System.Windows.Interop.HwndSource)System.Windows.PresentationSource.FromVisual(this)).Handle;
+                windowHandle = ((System.Windows.Interop.HwndSource)System.Windows.PresentationSource.FromVisual(this)).Handle;
             }
             catch (Exception e) when (e is ArgumentNullException || e is NullReferenceException)
             {
@@ -68,7 +68,7 @@ namespace Siemens.VirtualPlatform.Middleware
             }
 
             // On failure the window stays hidden and ParentProcessId keeps its previous value.
-            if (!helper.EmbedWindow(parentHandle))
+            if (!helper.EmbedWindow(windowHandle))
             {
                 return false; 
             }
