@@ -1005,7 +1005,7 @@ namespace Siemens.VirtualPlatform.Middleware
                 return new VCResult<VMxErrorCodes>(VMxErrorCodes.E_NO_ANSWER, false);
             }
 
-            SUFileHelper _helperShadowProject;
+            SUFileHelper shadowProjectHelper;
 
             // Saving writes into a shadow copy named after the project path with "_~" appended
             // (for example "C:\p\a.vcp" becomes "C:\p\a.vcp_~"). The copy replaces the project
@@ -1014,15 +1014,15 @@ namespace Siemens.VirtualPlatform.Middleware
             string strShadowProjectFile = _serviceProvider.ProjectService.GetProjectFilePath() + "_~";
             SUFileHelper projectFileHelper = new SUFileHelper(_serviceProvider.ProjectService.GetProjectFilePath());
 
-            _helperShadowProject = new SUFileHelper(strShadowProjectFile);
+            shadowProjectHelper = new SUFileHelper(strShadowProjectFile);
             // Overwrite is true, so a shadow file left behind by an earlier save whose final move
             // failed is replaced rather than blocking this save.
-            if (!projectFileHelper.CopyTo(_helperShadowProject.Path, true))
+            if (!projectFileHelper.CopyTo(shadowProjectHelper.Path, true))
             {
                 VMxBTracer.Trace(SLBTraceLevelProvider.Err(), "SaveWorkData failed! Could not create shadow project file.");
                 return new VCResult<VMxErrorCodes>(VMxErrorCodes.E_NO_ANSWER, false);
             }
-            if (!_helperShadowProject.SetReadAccess(false))
+            if (!shadowProjectHelper.SetReadAccess(false))
             {
                 VMxBTracer.Trace(SLBTraceLevelProvider.Err(), "SaveWorkData failed! Could not set read access to shadow project file.");
                 return new VCResult<VMxErrorCodes>(VMxErrorCodes.E_NO_ANSWER, false);
@@ -1031,7 +1031,7 @@ namespace Siemens.VirtualPlatform.Middleware
             // If SaveWorkData fails, the shadow file is deleted and the backend still receives the
             // same SAVE_WORK_DATA_OK event as on success, through ClearShadowProject. That closes
             // the save sequence begun by SEND_SAVE_WORK_DATA_EVENT.
-            if (!_backendServiceProvider.WorkDataService.SaveWorkData(_helperShadowProject.Path))
+            if (!_backendServiceProvider.WorkDataService.SaveWorkData(shadowProjectHelper.Path))
             {
                 VMxBTracer.Trace(SLBTraceLevelProvider.Err(), "SaveWorkData failed!");
                 // HasErrorsAndClear both tests and removes the E_SAVE_ERROR entries. This splits
@@ -1040,17 +1040,17 @@ namespace Siemens.VirtualPlatform.Middleware
                 if (_serviceProvider.ErrorService.HasErrorsAndClear(MWErrorType.E_SAVE_ERROR))
                 {
                     VMxBTracer.Trace(SLBTraceLevelProvider.Wrn(), "filesystem links detected!");
-                    ClearShadowProject(ref _helperShadowProject);
+                    ClearShadowProject(ref shadowProjectHelper);
                     return new VCResult<VMxErrorCodes>(VMxErrorCodes.E_FILE_NO_FILESYSTEM_LINKS, false);
                 }
 
-                ClearShadowProject(ref _helperShadowProject);
+                ClearShadowProject(ref shadowProjectHelper);
                 return new VCResult<VMxErrorCodes>(VMxErrorCodes.E_SAVE_WORK_DATA_FAILED, false);
             }
 
             // This move with overwrite is the only step that replaces the project file. If it
             // fails, the shadow file stays on disk and the OK event is not sent.
-            if (!_helperShadowProject.MoveTo(projectFileHelper.Path, true))
+            if (!shadowProjectHelper.MoveTo(projectFileHelper.Path, true))
             {
                 VMxBTracer.Trace(SLBTraceLevelProvider.Err(), "SaveWorkData failed!");
                 return new VCResult<VMxErrorCodes>(VMxErrorCodes.E_MOVE_SOURCE_TO_DEST_FAILED, false);
