@@ -48,7 +48,7 @@ namespace Siemens.VirtualPlatform.Middleware
             }
 
             // A timeout of -1 waits indefinitely, so this returns only after SignalFinished.
-            return _waitObject.Wait(-1);
+            return _waitObject.Wait(Timeout.Infinite);
         }
 
         public void SignalFinished()
