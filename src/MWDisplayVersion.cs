@@ -263,25 +263,25 @@ namespace Siemens.VirtualPlatform.Middleware
         /// Compares part by part from Major to Build; the first difference decides. A null argument
         /// throws.
         /// </summary>
-        public int CompareTo(IVMxVersionV1 obj)
+        public int CompareTo(IVMxVersionV1 other)
         {
-            int result = Major.CompareTo(obj.Major);
+            int result = Major.CompareTo(other.Major);
             if (result != 0)
                 return result;
 
-            result = Minor.CompareTo(obj.Minor);
+            result = Minor.CompareTo(other.Minor);
             if (result != 0)
                 return result;
 
-            result = ServicePack.CompareTo(obj.ServicePack);
+            result = ServicePack.CompareTo(other.ServicePack);
             if (result != 0)
                 return result;
 
-            result = Hotfix.CompareTo(obj.Hotfix);
+            result = Hotfix.CompareTo(other.Hotfix);
             if (result != 0)
                 return result;
 
-            return Build.CompareTo(obj.Build);
+            return Build.CompareTo(other.Build);
         }
 
         #endregion
