@@ -30,7 +30,7 @@ namespace Siemens.VirtualPlatform.Middleware
         /// <summary>
         /// Set by JoinAll; no method here walks it back down.
         /// </summary>
-        private int _nCurrentJoinedComponentent;
+        private int _nCurrentJoinedComponent;
         /// <summary>
         /// The VMx component container
         /// </summary>
@@ -55,7 +55,7 @@ namespace Siemens.VirtualPlatform.Middleware
             _nCurrentBootedComponent = 0;
             _nCurrentSavedComponent = 0;
             _nCurrentDisownedComponent = 0;
-            _nCurrentJoinedComponentent = 0;
+            _nCurrentJoinedComponent = 0;
         }
 
         /// <summary>
@@ -69,7 +69,7 @@ namespace Siemens.VirtualPlatform.Middleware
             return ForAllComponentsInAscendingLoadOrder(delegate (IEnumerator<IMWComponent> componentIterator)
             {
                 return componentIterator.Current.Administration.Load();
-            }, ref _nCurrentJoinedComponentent);
+            }, ref _nCurrentJoinedComponent);
         }
 
         /// <summary>
