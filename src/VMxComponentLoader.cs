@@ -219,7 +219,7 @@ namespace Siemens.VirtualPlatform.Middleware
             {
                 MWXmlPerformCommandBuilder cmdBuilder = new MWXmlPerformCommandBuilder();
                 cmdBuilder.AddPerformCommand(
-                    "SetTimeout", componentIterator.Current.Info.Timeout.ToString((System.IFormatProvider)System.Globalization.CultureInfo.InvariantCulture));
+                    "SetTimeout", componentIterator.Current.Info.Timeout.ToString(System.Globalization.CultureInfo.InvariantCulture));
                 return componentIterator.Current.PerformCommand(cmdBuilder.GetXmlPerfomCommand());
             }, ref _nCurrentConfiguredComponent);
         }
