@@ -243,7 +243,7 @@ namespace Siemens.VirtualPlatform.Middleware
     /// </summary>
     private bool IsSynchronalEvent(VMxEventTypeEnum eventType)
     {
-      var flag = false;
+      var isSynchronal = false;
       switch (eventType)
       {
         case VMxEventTypeEnum.StartSetFaultMemory:
@@ -279,10 +279,10 @@ namespace Siemens.VirtualPlatform.Middleware
         case VMxEventTypeEnum.SchedulerCycleStart:
         case VMxEventTypeEnum.SchedulingComponentCycleDone:
         case VMxEventTypeEnum.SchedulerCycleFinished:
-          flag = true;
+          isSynchronal = true;
           break;
       }
-      return flag;
+      return isSynchronal;
     }
 
     public bool StartService()
