@@ -330,8 +330,7 @@ namespace Siemens.VirtualPlatform.Middleware
 				return;
 			}
 
-			VCThreadEventEnum eventArgs = args.ThreadEvent;
-			if (eventArgs == VCThreadEventEnum.eThreadStarted)
+			if (args.ThreadEvent == VCThreadEventEnum.eThreadStarted)
 			{
 				// Signal - event thread has been initialized/started
 				_vcObserverThreadStartedEvent.Set();
