@@ -76,30 +76,30 @@ namespace Siemens.VirtualPlatform.Middleware
             // version, display version and the config subfolder are read from a second relative
             // key.
             string subKeyPathRequestedRegistryPath = backendSubKeyPath + "\\" + backendSubKeyName + "\\" + VMxBackendConstants.REGISTRY_RELATIVE_KEY_PATH_STR;
-            IVCResult<string> reg = this._registryHelper.ReadLocalMachineSubKeyString(subKeyPathRequestedRegistryPath, VMxBackendConstants.REGISTRY_RELATIVE_NAME_PATH_STR);
-            if (!reg.Succeeded)
+            IVCResult<string> pathResult = this._registryHelper.ReadLocalMachineSubKeyString(subKeyPathRequestedRegistryPath, VMxBackendConstants.REGISTRY_RELATIVE_NAME_PATH_STR);
+            if (!pathResult.Succeeded)
             {
                 VMxBTracer.Text(SLBTraceLevelProvider.Err(), "Could not open SubKey \"{0}\" (\"{1}\")", VMxBackendConstants.REGISTRY_RELATIVE_NAME_PATH_STR, subKeyPathRequestedRegistryPath);
                 return vmxBackendInfo;
             }
-            string path = reg.Value;
+            string path = pathResult.Value;
             
             string xmlRequestConfigRegistryPath = backendSubKeyPath + "\\" + backendSubKeyName + "\\" + VMxBackendConstants.REGISTRY_RELATIVE_KEY_ADDITIONAL_PATH_STR;
-            IVCResult<string> reg2 = this._registryHelper.ReadLocalMachineSubKeyString(xmlRequestConfigRegistryPath, VMxBackendConstants.REGISTRY_RELATIVE_KEY_ADDITIONAL_NAME_STR);
-            if (!reg2.Succeeded)
+            IVCResult<string> configSubPathResult = this._registryHelper.ReadLocalMachineSubKeyString(xmlRequestConfigRegistryPath, VMxBackendConstants.REGISTRY_RELATIVE_KEY_ADDITIONAL_NAME_STR);
+            if (!configSubPathResult.Succeeded)
             {
                 VMxBTracer.Text(SLBTraceLevelProvider.Err(), "Could not open SubKey \"{0}\" (\"{1}\")", VMxBackendConstants.REGISTRY_RELATIVE_KEY_ADDITIONAL_NAME_STR, xmlRequestConfigRegistryPath);
                 return vmxBackendInfo;
             }
-            string configSubPath = reg2.Value;
+            string configSubPath = configSubPathResult.Value;
 
-            IVCResult<string> reg3 = this._registryHelper.ReadLocalMachineSubKeyString(xmlRequestConfigRegistryPath, VMxBackendConstants.REGISTRY_RELATIVE_KEY_FAMILY_INTERNAL_STR);
-            if (!reg3.Succeeded)
+            IVCResult<string> familyResult = this._registryHelper.ReadLocalMachineSubKeyString(xmlRequestConfigRegistryPath, VMxBackendConstants.REGISTRY_RELATIVE_KEY_FAMILY_INTERNAL_STR);
+            if (!familyResult.Succeeded)
             {
                 VMxBTracer.Text(SLBTraceLevelProvider.Err(), "Could not open SubKey \"{0}\" (\"{1}\")", VMxBackendConstants.REGISTRY_RELATIVE_KEY_FAMILY_INTERNAL_STR, xmlRequestConfigRegistryPath);
                 return vmxBackendInfo;
             }
-            string internalFamilyStr = reg3.Value;
+            string internalFamilyStr = familyResult.Value;
             
 
             // configSubPath may be empty, in which case the install path equals the base path. It
@@ -129,21 +129,21 @@ namespace Siemens.VirtualPlatform.Middleware
             string installPath = pathInstall.Value;
 
 
-            IVCResult<string> reg4 = this._registryHelper.ReadLocalMachineSubKeyString(xmlRequestConfigRegistryPath, VMxBackendConstants.REGISTRY_RELATIVE_KEY_VERSION_STR);
-            if (!reg4.Succeeded)
+            IVCResult<string> versionResult = this._registryHelper.ReadLocalMachineSubKeyString(xmlRequestConfigRegistryPath, VMxBackendConstants.REGISTRY_RELATIVE_KEY_VERSION_STR);
+            if (!versionResult.Succeeded)
             {
                 VMxBTracer.Text(SLBTraceLevelProvider.Err(), "Could not open SubKey \"{0}\" (\"{1}\")", VMxBackendConstants.REGISTRY_RELATIVE_KEY_VERSION_STR, xmlRequestConfigRegistryPath);
                 return vmxBackendInfo;
             }
-            string version = reg4.Value;
+            string version = versionResult.Value;
 
-            IVCResult<string> reg5 = this._registryHelper.ReadLocalMachineSubKeyString(xmlRequestConfigRegistryPath, VMxBackendConstants.REGISTRY_RELATIVE_KEY_DISPLAYVERSION_STR);
-            if (!reg5.Succeeded)
+            IVCResult<string> displayVersionResult = this._registryHelper.ReadLocalMachineSubKeyString(xmlRequestConfigRegistryPath, VMxBackendConstants.REGISTRY_RELATIVE_KEY_DISPLAYVERSION_STR);
+            if (!displayVersionResult.Succeeded)
             {
                 VMxBTracer.Text(SLBTraceLevelProvider.Err(), "Could not open SubKey \"{0}\" (\"{1}\")", VMxBackendConstants.REGISTRY_RELATIVE_KEY_DISPLAYVERSION_STR, xmlRequestConfigRegistryPath);
                 return vmxBackendInfo;
             }
-            string displayVersion = reg5.Value;
+            string displayVersion = displayVersionResult.Value;
 
             VMxVersion v = new VMxVersion();
             // An unparsable version drops the whole backend, because lookups in GetBackendInfo
