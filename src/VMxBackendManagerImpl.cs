@@ -145,10 +145,10 @@ namespace Siemens.VirtualPlatform.Middleware
             }
             string displayVersion = displayVersionResult.Value;
 
-            VMxVersion v = new VMxVersion();
+            VMxVersion parsedVersion = new VMxVersion();
             // An unparsable version drops the whole backend, because lookups in GetBackendInfo
             // compare parsed versions.
-            if (!v.Parse(version))
+            if (!parsedVersion.Parse(version))
             {
                 VMxBTracer.Text(SLBTraceLevelProvider.Err(), "Could not get version from registry for backend \"{0}\"", backendSubKeyName);
                 return vmxBackendInfo;
@@ -159,7 +159,7 @@ namespace Siemens.VirtualPlatform.Middleware
                 return vmxBackendInfo;
             }
 
-            VMxBackendInfo bi = new VMxBackendInfo(internalFamilyStr, v, displayVersion, installPath, template);
+            VMxBackendInfo bi = new VMxBackendInfo(internalFamilyStr, parsedVersion, displayVersion, installPath, template);
             if (!bi.IsValid())
             {
                 VMxBTracer.Text(SLBTraceLevelProvider.Err(), "Could not determine all needed info for backend \"{0}\"", backendSubKeyName);
