@@ -159,13 +159,13 @@ namespace Siemens.VirtualPlatform.Middleware
                 return vmxBackendInfo;
             }
 
-            VMxBackendInfo bi = new VMxBackendInfo(internalFamilyStr, parsedVersion, displayVersion, installPath, template);
-            if (!bi.IsValid())
+            VMxBackendInfo backendInfo = new VMxBackendInfo(internalFamilyStr, parsedVersion, displayVersion, installPath, template);
+            if (!backendInfo.IsValid())
             {
                 VMxBTracer.Text(SLBTraceLevelProvider.Err(), "Could not determine all needed info for backend \"{0}\"", backendSubKeyName);
                 return vmxBackendInfo;
             }
-            return bi;
+            return backendInfo;
         }
 
         /// <summary>
