@@ -243,24 +243,24 @@ namespace Siemens.VirtualPlatform.Middleware
                 return res;
             }
 
-            VMxBackendInfo temp = null;
+            VMxBackendInfo matchingBackend = null;
             try
             {
                 // The comparison goes through CompareTo rather than reference equality, so an
                 // identity carrying an equal but separate version object still matches.
-                temp = installedBackends.Where((VMxBackendInfo x) => x.Family == identity.Family && x.Version.CompareTo(identity.Version) == 0).FirstOrDefault();
+                matchingBackend = installedBackends.Where((VMxBackendInfo x) => x.Family == identity.Family && x.Version.CompareTo(identity.Version) == 0).FirstOrDefault();
             }
             catch (ArgumentNullException argumentNullException)
             {
                 VMxBTracer.Text(SLBTraceLevelProvider.Err(), "ArgumentNullException: {0}", argumentNullException.Message);
                 return res;
             }
-            if (temp == null)
+            if (matchingBackend == null)
             {
                 VMxBTracer.Text(SLBTraceLevelProvider.Wrn(), "The path to the backend could not be determined, family=\"{0}\";version=\"{1}\"", identity.Family, identity.Version.ToVersionString);
                 return res;
             }
-            return new VCResult<VMxBackendInfo>(temp, true);
+            return new VCResult<VMxBackendInfo>(matchingBackend, true);
         }
 
         public IVCResult<string> GetBackendInstallationPath(IVMxBackendIdentityV1 identity)
@@ -401,10 +401,10 @@ namespace Siemens.VirtualPlatform.Middleware
             }
 
             // If two backends share a display version, only the first one is ever returned.
-            IMWBackendInfo temp = this._lazyListInstalledBackends.Value.FirstOrDefault((VMxBackendInfo x) => x.DisplayVersion == displayVersion);
-            if (temp != null)
+            IMWBackendInfo matchingBackend = this._lazyListInstalledBackends.Value.FirstOrDefault((VMxBackendInfo x) => x.DisplayVersion == displayVersion);
+            if (matchingBackend != null)
             {
-                return new VCResult<IVMxBackendIdentityV1>(temp.GetIdentity(), true);
+                return new VCResult<IVMxBackendIdentityV1>(matchingBackend.GetIdentity(), true);
             }
 
             return new VCResult<IVMxBackendIdentityV1>();
@@ -430,10 +430,10 @@ namespace Siemens.VirtualPlatform.Middleware
 
             // backendIdentity.Version is not checked for null here. Unlike GetBackendInfo, this
             // lookup compares version strings, not CompareTo.
-            IMWBackendInfo temp = this._lazyListInstalledBackends.Value.FirstOrDefault((VMxBackendInfo x) => x.Version.ToVersionString == backendIdentity.Version.ToVersionString);
-            if (temp != null)
+            IMWBackendInfo matchingBackend = this._lazyListInstalledBackends.Value.FirstOrDefault((VMxBackendInfo x) => x.Version.ToVersionString == backendIdentity.Version.ToVersionString);
+            if (matchingBackend != null)
             {
-                return new VCResult<string>(temp.DisplayVersion, true);
+                return new VCResult<string>(matchingBackend.DisplayVersion, true);
             }
 
             return new VCResult<string>();
