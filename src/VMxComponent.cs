@@ -374,18 +374,18 @@ namespace Siemens.VirtualPlatform.Middleware
                     return false;
                 }
             }
-            string str;
+            string csvLine;
             // Scheduled components write the full set of time values; others write the short set,
             // so their rows hold fewer columns than the header.
             if (_componentInfo.IsScheduled)
             {
-                str = _componentInfo.Name + "," + _timekeeper.GetTimeValuesString() + "\r\n";
+                csvLine = _componentInfo.Name + "," + _timekeeper.GetTimeValuesString() + "\r\n";
             }
             else
             {
-                str = _componentInfo.Name + "," + _timekeeper.GetShortTimeValuesString() + "\r\n";
+                csvLine = _componentInfo.Name + "," + _timekeeper.GetShortTimeValuesString() + "\r\n";
             }
-            return fileHelper.AppendTextToEnd(str);
+            return fileHelper.AppendTextToEnd(csvLine);
         }
 
         /// <summary>
