@@ -265,8 +265,8 @@ namespace Siemens.VirtualPlatform.Middleware
 
             // The component name is the key under which its LastError and LastErrorData values are
             // read.
-            var componentInfos = _serviceProvider.ComponentService.GetComponentNameById(componentId);
-            if (!componentInfos.Succeeded)
+            var componentName = _serviceProvider.ComponentService.GetComponentNameById(componentId);
+            if (!componentName.Succeeded)
             {
                 VMxBTracer.Trace(SLBTraceLevelProvider.Err(), @"Can't read component shared memory name!");
                 return errorResult;
@@ -274,24 +274,24 @@ namespace Siemens.VirtualPlatform.Middleware
 
             // LastError is read as a signed byte and then cast to MWErrorType, so its value must
             // match a member of that enum.
-            var lastError = _serviceProvider.DataDictionaryAccessService.GetValue<sbyte>(componentInfos.Value, @"LastError");
+            var lastError = _serviceProvider.DataDictionaryAccessService.GetValue<sbyte>(componentName.Value, @"LastError");
             if (!lastError.Succeeded)
             {
                 VMxBTracer.Text(SLBTraceLevelProvider.Err(),
                                 @"Can't read last error at {0}!",
-                                componentInfos.Value);
+                                componentName.Value);
 
                 return errorResult;
             }
 
             // LastErrorData is only read after LastError succeeded; if either read fails, no
             // partial result is returned.
-            var lastErrorData = _serviceProvider.DataDictionaryAccessService.GetValue<Int32>(componentInfos.Value, @"LastErrorData");
+            var lastErrorData = _serviceProvider.DataDictionaryAccessService.GetValue<Int32>(componentName.Value, @"LastErrorData");
             if (!lastErrorData.Succeeded)
             {
                 VMxBTracer.Text(SLBTraceLevelProvider.Err(),
                                 @"Can't read last error data at {0}!",
-                                componentInfos.Value);
+                                componentName.Value);
 
                 return errorResult;
             }
