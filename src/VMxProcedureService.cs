@@ -115,12 +115,12 @@ namespace Siemens.VirtualPlatform.Middleware
         /// </summary>
         private bool Teardown()
         {
-            bool result = false;
+            bool failed = false;
             if (null == _eventService)
             {
                 SLBTracer.Trace(SLBTraceLevelProvider.Err(), "Cannot access event service!");
-                // result is inverted on return, so true here makes the method return false.
-                result = true;
+                // failed is inverted on return, so true here makes the method return false.
+                failed = true;
             }
             else if (null != _vcProcedureEventTrigger)
             {
@@ -129,7 +129,7 @@ namespace Siemens.VirtualPlatform.Middleware
             this._vcProcedureProcessor = null;
             this._vcProcedureEventTrigger = null;
 
-            return !result;
+            return !failed;
         }
         #endregion Private Methods
         #endregion private methods
