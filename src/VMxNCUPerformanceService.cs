@@ -384,10 +384,10 @@ namespace Siemens.VirtualPlatform.Middleware
         /// <summary>
         /// Calculates the average performance ratio.
         /// </summary>
-        /// <param name="elapsedMilliseconds">The measured time in milliseconds.</param>
-        private void CalculateAvgPerformanceRatio(TimeSpan elapsedMilliseconds)
+        /// <param name="elapsed">The measured time.</param>
+        private void CalculateAvgPerformanceRatio(TimeSpan elapsed)
         {
-            _performanceTicksSum += elapsedMilliseconds.Ticks;
+            _performanceTicksSum += elapsed.Ticks;
             _performancePercentageSumCounter++;
 
             // The percentage is published once per 64 completed groups, as an average of their
