@@ -396,9 +396,9 @@ namespace Siemens.VirtualPlatform.Middleware
             {
                 // The sums are integers, so the mean tick count is truncated before it is
                 // converted to milliseconds.
-                long ticksSum = _performanceTicksSum / _performancePercentageSumCounter;
+                long averageTicks = _performanceTicksSum / _performancePercentageSumCounter;
 
-                uint performancePercent = CalculatePerformanceRatio(GetCeilingMsTimeFromTimeSpan(ticksSum));
+                uint performancePercent = CalculatePerformanceRatio(GetCeilingMsTimeFromTimeSpan(averageTicks));
                 PerformanceAveragePercentage = performancePercent;
                 _performancePercentageSumCounter = 0;
                 _performanceTicksSum = 0;
