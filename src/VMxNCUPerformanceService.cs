@@ -398,8 +398,7 @@ namespace Siemens.VirtualPlatform.Middleware
                 // converted to milliseconds.
                 long averageTicks = _performanceTicksSum / _performancePercentageSumCounter;
 
-                uint performancePercent = CalculatePerformanceRatio(GetCeilingMsTimeFromTimeSpan(averageTicks));
-                PerformanceAveragePercentage = performancePercent;
+                PerformanceAveragePercentage = CalculatePerformanceRatio(GetCeilingMsTimeFromTimeSpan(averageTicks));
                 _performancePercentageSumCounter = 0;
                 _performanceTicksSum = 0;
             }
