@@ -317,7 +317,7 @@ namespace Siemens.VirtualPlatform.Middleware
             }
 
             // wait forever until someone releases semaphore from another thread
-            if(!_pauseStateFinishedSemaphore.Wait(-1))
+            if(!_pauseStateFinishedSemaphore.Wait(Timeout.Infinite))
             {
                 VMxBTracer.Trace(SLBTraceLevelProvider.Err(), "Wait failed!");
                 return;
