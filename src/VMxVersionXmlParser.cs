@@ -31,7 +31,7 @@ namespace Siemens.VirtualPlatform.Middleware
                 return new VCResult<IVMxVersionElementV1>();
             }
 
-            VMxVersionElement _element = new VMxVersionElement();
+            VMxVersionElement element = new VMxVersionElement();
 
             try
             {
@@ -56,13 +56,13 @@ namespace Siemens.VirtualPlatform.Middleware
                                     // ReadString moves the reader past the text. The following
                                     // Read then steps onward from there, so adjacent siblings are
                                     // still visited.
-                                    _element.Name = xmlReader.ReadString();
+                                    element.Name = xmlReader.ReadString();
                                     break;
                                 case "Version":
-                                    _element.Version = xmlReader.ReadString();
+                                    element.Version = xmlReader.ReadString();
                                     break;
                                 case "InternalVersion":
-                                    _element.InternalVersion = xmlReader.ReadString();
+                                    element.InternalVersion = xmlReader.ReadString();
                                     break;
                                 case "Component":
                                     // ReadSubtree limits ReadComponent to this Component element.
@@ -81,7 +81,7 @@ namespace Siemens.VirtualPlatform.Middleware
                                             return new VCResult<IVMxVersionElementV1>();
                                         }
 
-                                        _element.AddComponent(readResult.Value);
+                                        element.AddComponent(readResult.Value);
                                     }
                                     break;
                                 default:
@@ -125,7 +125,7 @@ namespace Siemens.VirtualPlatform.Middleware
 
             // Succeeds even when Name, Version or InternalVersion were absent. Those fields keep
             // whatever VMxVersionElement initialises them to, and the component list may be empty.
-            return new VCResult<IVMxVersionElementV1>(_element, true);
+            return new VCResult<IVMxVersionElementV1>(element, true);
         }
 
         /// <summary>
@@ -143,7 +143,7 @@ namespace Siemens.VirtualPlatform.Middleware
                 return new VCResult<VMxVersionComponent>();
             }
 
-            VMxVersionComponent  _component = new VMxVersionComponent();
+            VMxVersionComponent  component = new VMxVersionComponent();
             try
             {
                 // The first Read positions the reader on the Component element itself. That
@@ -155,10 +155,10 @@ namespace Siemens.VirtualPlatform.Middleware
                         switch (componentXmlReader.Name)
                         {
                             case "Name":
-                                _component.Name = componentXmlReader.ReadString();
+                                component.Name = componentXmlReader.ReadString();
                                 break;
                             case "Version":
-                                _component.Version = componentXmlReader.ReadString();
+                                component.Version = componentXmlReader.ReadString();
                                 break;
                             default:
                                 break;
@@ -177,7 +177,7 @@ namespace Siemens.VirtualPlatform.Middleware
                 return new VCResult<VMxVersionComponent>();
             }
 
-            return new VCResult<VMxVersionComponent>(_component, true);
+            return new VCResult<VMxVersionComponent>(component, true);
         }
     }
 }
