@@ -634,13 +634,13 @@ namespace Siemens.VirtualPlatform.Middleware
             // An existing stream is reused and its data replaced by SetData, so writing the same
             // value twice leaves one stream, not a duplicate. AddStream runs only when GetStream
             // fails, and a failed AddStream falls through to the check below.
-            var pdvStreamRes = storageHelper.GetStream(streamName);
-            if (!pdvStreamRes.Succeeded)
+            var streamRes = storageHelper.GetStream(streamName);
+            if (!streamRes.Succeeded)
             {
                 VMxBTracer.Text(BTrace.SLBTraceLevelProvider.Inf(), "Stream did not exist, trying to create it: \"{0}\"", streamName);
-                pdvStreamRes = storageHelper.AddStream(streamName);
+                streamRes = storageHelper.AddStream(streamName);
             }
-            if (!pdvStreamRes.Succeeded)
+            if (!streamRes.Succeeded)
             {
                 VMxBTracer.Text(BTrace.SLBTraceLevelProvider.Err(), "Could not open stream \"{0}\"", streamName);
                 return false;
@@ -650,7 +650,7 @@ namespace Siemens.VirtualPlatform.Middleware
             // GetStreamDataAsUnicodeString reads it back with the matching converter, so both
             // sides must keep the same encoding, or families and versions written here will not
             // read back equal.
-            if (!pdvStreamRes.Value.SetData(VCTypeStringConverter.ToUnicodeByteArray(value)))
+            if (!streamRes.Value.SetData(VCTypeStringConverter.ToUnicodeByteArray(value)))
             {
                 VMxBTracer.Text(BTrace.SLBTraceLevelProvider.Err(), "Could not write to stream \"{0}\"", streamName);
                 return false;
