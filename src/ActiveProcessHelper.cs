@@ -20,9 +20,9 @@ namespace Siemens.VirtualPlatform.Middleware
         {
             List<IVCActiveProcess> list = new List<IVCActiveProcess>();
             // A null array throws here; an empty array gives an empty list.
-            foreach (ActiveProcess i in activeProcessArray)
+            foreach (ActiveProcess activeProcess in activeProcessArray)
             {
-                list.Add(new VCActiveProcess(i.Pid, i.ModuleName, i.FileName));
+                list.Add(new VCActiveProcess(activeProcess.Pid, activeProcess.ModuleName, activeProcess.FileName));
             }
 
             return list;
