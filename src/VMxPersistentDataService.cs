@@ -24,7 +24,7 @@ namespace Siemens.VirtualPlatform.Middleware
         /// While true, Commit writes nothing and returns false, including the write from the
         /// finalizer.
         /// </summary>
-        public bool _supressCommit { get; set; }
+        public bool SuppressCommit { get; set; }
         #endregion
 
 
@@ -32,7 +32,7 @@ namespace Siemens.VirtualPlatform.Middleware
 
         public VMxPersistentDataService()
         {
-            _supressCommit = false;
+            SuppressCommit = false;
             ActiveProcessList = new List<IVCActiveProcess>();
             // This runs in the constructor, so a missing or unreadable file still leaves a usable,
             // empty data tree.
@@ -269,7 +269,7 @@ namespace Siemens.VirtualPlatform.Middleware
 
         private bool Commit()
         {
-            if(_supressCommit)
+            if(SuppressCommit)
             {
                 return false;
             }
