@@ -179,27 +179,24 @@ namespace Siemens.VirtualPlatform.Middleware
 		{
 			// The field order is boot, shutdown, min, max, avg, and readers of this string depend
 			// on it.
-			string resultString =	"" + BootTimeSpan + "," +
+			return "" + BootTimeSpan + "," +
 									ShutdownTimeSpan + "," +
 									MinTimeSpan + "," +
 									MaxTimeSpan + "," +
 									AvgTimeSpan;
-			return resultString;
 		}
 
 		/// short time values string (boot and shutdown)
 		public string GetShortTimeValuesString()
 		{
-			string resultString = "" + BootTimeSpan + "," +
+			return "" + BootTimeSpan + "," +
 									ShutdownTimeSpan;
-			return resultString;
 		}
 
 		/// calulate and return the average value for TimeSpans in TimeSpan format
 		private TimeSpan GetAvgTimeSpan()
 		{
-			TimeSpan average = new TimeSpan(_ticksAverage);
-			return average;
+			return new TimeSpan(_ticksAverage);
 		}
 
 		/// calculates average for long values and return a long
