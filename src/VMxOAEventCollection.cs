@@ -245,12 +245,12 @@ namespace Siemens.VirtualPlatform.Middleware
         {
             // These are the only accepted ids. Each one is a single power of two, so no combined
             // bit mask passes.
-            return (uEvent == 1ul ||
-                    uEvent == 256ul ||
-                    uEvent == 512ul ||
-                    uEvent == 65536ul ||
-                    uEvent == 131072ul ||
-                    uEvent == 262144ul);
+            return (uEvent == VMxOAEvents.VMXOA_EVENT_NCK_IPO ||
+                    uEvent == VMxOAEvents.VMXOA_EVENT_NCK_CHANNEL_NEW_MOTION ||
+                    uEvent == VMxOAEvents.VMXOA_EVENT_NCK_CHANNEL_NEW_BLOCK ||
+                    uEvent == VMxOAEvents.VMXOA_EVENT_PLC_OB1 ||
+                    uEvent == VMxOAEvents.VMXOA_EVENT_PLC_HWCONFIG_CHANGED ||
+                    uEvent == VMxOAEvents.VMXOA_EVENT_PLC_STATUS);
         }
 
         public List<ulong> GetList()
