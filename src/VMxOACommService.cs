@@ -52,7 +52,7 @@ namespace Siemens.VirtualPlatform.Middleware
             IExecuteCommands commandParser = new CommandParser(_oaCommandInterpreter, commandResponder);                   // pipeline protocol -> command
             // The pipe connector is given the name "SVCCOaPipe" and the sizes 1024 and 1024. The
             // client must connect to the same name.
-            _connector = new SVCCPipeConnector(commandParser, "SVCCOaPipe", 1024, 1024);                             // ipc client
+            _connector = new SVCCPipeConnector(commandParser, VMxOADefinitions.PipeName, VMxOADefinitions.StreamBuffSize, VMxOADefinitions.PipeSize);                             // ipc client
 
             _oaStation = new VMxOAStation(serviceProvider?.DataDictionaryAccessService); // constructs _oaStation as IOAStation interface
             // The event manager is built with the station and registers its first event from it,
