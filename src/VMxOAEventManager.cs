@@ -96,9 +96,8 @@ namespace Siemens.VirtualPlatform.Middleware
                 VMxBTracer.Trace(SLBTraceLevelProvider.Err(), "Invalid event args!");
                 return;
             }
-            var eventType = args.Event.EventType;
 
-            switch (eventType)
+            switch (args.Event.EventType)
             {
                 // Controller events are read only after a component has run, so the value reflects
                 // that run. All other event types are ignored.
