@@ -152,7 +152,6 @@ namespace Siemens.VirtualPlatform.Middleware
         /// <returns>Returns the OA client ids as a Collection of UInts</returns>
         public IVCResult<Collection<UInt32>> GetAllClients()
         {
-            IVCResult<Collection<UInt32>> retResult = new VCResult<Collection<UInt32>>();
             Collection<UInt32> idCollection = new Collection<UInt32>();
 
             // No clients is not an error: the result is successful with an empty collection.
