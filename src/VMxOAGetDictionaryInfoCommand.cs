@@ -362,8 +362,8 @@ namespace Siemens.VirtualPlatform.Middleware
             // The record is unknown only when LastError equals this value exactly. Any other
             // nonzero code is not treated as unknown here, and the method goes on to read
             // LastAddedVariable.
-            const int neverEnglandNameOrAliasKnown = 0x00000004;
-            return (neverEnglandNameOrAliasKnown == symbolenginePLCErrorResult.Value);
+            const int unknownSymbolNameError = 0x00000004;
+            return (unknownSymbolNameError == symbolenginePLCErrorResult.Value);
         }
 
         //! <summary>
