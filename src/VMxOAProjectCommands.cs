@@ -149,8 +149,8 @@ namespace Siemens.VirtualPlatform.Middleware
             // embedding is answered as a warning code with a false flag and does not undo the
             // load. A null provider or hosting service counts as failure through the ?? false
             // fallback.
-            var wres = _serviceProvider?.ViewletHostingService?.EmbedViewletsWindow();
-            if (!(wres ?? false))
+            var embedded = _serviceProvider?.ViewletHostingService?.EmbedViewletsWindow();
+            if (!(embedded ?? false))
             {
                 VMxBTracer.Trace("Embedding viewlets window failed");
                 return _sendResponse.SendResponse(openCommand, "VC_CMD_RETDETAILS_WINDOW_EMBEDDING_WARNING", false);
