@@ -237,8 +237,8 @@ namespace Siemens.VirtualPlatform.Middleware
             }
 
             // Get CNC Software Version from OA command
-            VMxOAParamHelper createParamHelper2 = new VMxOAParamHelper(createCommand.parameter[1]);
-            var cncSwVersionResult = createParamHelper2.GetString();
+            VMxOAParamHelper versionParamHelper = new VMxOAParamHelper(createCommand.parameter[1]);
+            var cncSwVersionResult = versionParamHelper.GetString();
             if (!cncSwVersionResult.Succeeded)
             {
                 VMxBTracer.Trace("Parameter invalid!");
