@@ -443,14 +443,14 @@ namespace Siemens.VirtualPlatform.Middleware
         {
             // The id is sent as decimal text under the uint32 type. For example, session id 42
             // becomes the value "42".
-            var param1 = new parameter
+            var sessionIdParameter = new parameter
             {
                 name = "VC_CMD_PARAM_RETURN_SESSIONID",
                 type = "uint32",
                 Value = sessionId.ToString()
             };
 
-            List<parameter> parameters = new List<parameter> { param1 };
+            List<parameter> parameters = new List<parameter> { sessionIdParameter };
             return parameters;
         }
     }
