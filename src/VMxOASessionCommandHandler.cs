@@ -450,8 +450,7 @@ namespace Siemens.VirtualPlatform.Middleware
                 Value = sessionId.ToString()
             };
 
-            List<parameter> parameters = new List<parameter> { sessionIdParameter };
-            return parameters;
+            return new List<parameter> { sessionIdParameter };
         }
     }
 }
