@@ -73,11 +73,11 @@ namespace Siemens.VirtualPlatform.Middleware
             // is needed because data dictionary is intelligent
             // slot based and need the ulong[] to determine
             // size for the different arrays.
-            ulong[] arrayType = events.ToArray();
+            ulong[] eventArray = events.ToArray();
 
             // The entry was created with room for 16 values; how a longer array is handled is up
             // to the service.
-            if (!((IVMxOADataDictionaryAccessServiceV1)this._dataDictionaryAccessService).SetUIntegerArray_64Bit("SVCC", "EventContainer", arrayType))
+            if (!((IVMxOADataDictionaryAccessServiceV1)this._dataDictionaryAccessService).SetUIntegerArray_64Bit("SVCC", "EventContainer", eventArray))
             {
                 VMxBTracer.Text(SLBTraceLevelProvider.Err(), "Can't update {0}!", "EventContainer");
                 return false;
