@@ -43,7 +43,7 @@ namespace Siemens.VirtualPlatform.Middleware
         {
             if (_waitObject == null)
             {
-                VMxBTracer.Trace(SLBTraceLevelProvider.Err("M:\\02_VMx-MiddlewareComponent_Build_20191213_112355439\\840evovc\\middleware\\components\\VMxMiddleware\\StateMachine\\MWSessionStateJob.cs", 46), "no waitObject!", Array.Empty<int>());
+                VMxBTracer.Trace(SLBTraceLevelProvider.Err(), "no waitObject!");
                 return false;
             }
 
@@ -55,7 +55,7 @@ namespace Siemens.VirtualPlatform.Middleware
         {
             if (_waitObject == null)
             {
-                VMxBTracer.Trace(SLBTraceLevelProvider.Err("M:\\02_VMx-MiddlewareComponent_Build_20191213_112355439\\840evovc\\middleware\\components\\VMxMiddleware\\StateMachine\\MWSessionStateJob.cs", 56), "no waitObject!", Array.Empty<int>());
+                VMxBTracer.Trace(SLBTraceLevelProvider.Err(), "no waitObject!");
                 return;
             }
 
