@@ -1,7 +1,6 @@
 using Siemens.SAF.Libraries.Infrastructure.BTrace;
 using Siemens.VirtualPlatform.Middleware.Interfaces;
 using Siemens.VirtualPlatform.Middleware.Interfaces.Internal;
-using Siemens.VirtualPlatform.Middleware.Interfaces;
 using System;
 
 namespace Siemens.VirtualPlatform.Middleware
