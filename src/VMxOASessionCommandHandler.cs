@@ -151,7 +151,7 @@ namespace Siemens.VirtualPlatform.Middleware
             }
 
             // Version 1.0 is the only interface version this handler supports.
-            VMxOAVersion supportedVersion = new VMxOAVersion(1, 0);
+            VMxOAVersion supportedVersion = new VMxOAVersion(VMxOADefinitions.OAInterfaceMajorVersion, VMxOADefinitions.OAInterfaceMinorVersion);
             parameter versionResultParameter = null;
 
             // A client version of another major number is rejected here (!= compares the major
