@@ -36,8 +36,7 @@ namespace Siemens.VirtualPlatform.Middleware
         private readonly VMxOAEventCommands _eventCommands;
         private readonly IResponse _sendResponse;
         /// <summary>
-        /// Job list ids are the map count at creation time. When a lower id is released, the next
-        /// id can collide with one that is still live, and that Add then fails.
+        /// The job lists by id. A new list gets the lowest id that is not in use.
         /// </summary>
         private readonly SortedDictionary<uint, IMWOAJobList> _jobLists = new SortedDictionary<uint, IMWOAJobList>();
 
